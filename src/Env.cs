@@ -69,6 +69,12 @@ public static class Env
     public static string COMMANDS_MQTT_TOPIC =>
         Environment.GetEnvironmentVariable("COMMANDS_MQTT_TOPIC");
 
+    /// <summary>
+    /// MQTT broker credentials of a slot, joined to API_BASE_URL and followed by the slot id.
+    /// </summary>
+    public static string MQTT_CREDENTIALS_ENDPOINT =>
+        Environment.GetEnvironmentVariable("MQTT_CREDENTIALS_ENDPOINT");
+
     public static string IMAGE_URL =>
         Environment.GetEnvironmentVariable("IMAGE_URL");
 

@@ -27,6 +27,7 @@ public class MacController : MonoBehaviour
     {
         // In testing mode the configured testingMAC replaces the real address.
         macAddress = (TestsController.IsTestingGame()) ? TestsController.GetTestingMAC() : GameManager.GetEthernetMacAddress();
+        Settings.SlotId = macAddress;
         AssetManager.SetMacAddressTMP(macAddress);
     }
 

@@ -9,6 +9,7 @@ public class TextByBackgroundColor : MonoBehaviour
     void Start()
     {
         text = GetComponent<TextMeshProUGUI>();
+        SetTextColor(gameObject.scene.name);
     }
 
     void SetTextColor(string themeName)

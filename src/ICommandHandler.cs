@@ -1,0 +1,9 @@
+using System;
+using System.Collections;
+
+public interface ICommandHandler
+{
+    CommandType CommandType { get; }
+
+    IEnumerator ProcessCommand(Command command, Message message, Action<Command> sendResponse);
+}

@@ -1,0 +1,8 @@
+/// <summary>
+/// Who locked the slot, so each party lifts only its own lock.
+/// </summary>
+public enum LockReason
+{
+    ConnectionTimeout,
+    AdminRequest
+}
