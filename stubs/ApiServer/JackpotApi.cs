@@ -55,24 +55,23 @@ public static class JackpotApi
         });
         api.MapPatch("/terminales/restart/{id}", async (string id, HttpRequest request) =>
         {
-            var body = await JsonNode.ParseAsync(request.Body);
-            var root = Read();
-            var terminal = Find(root, "terminales", "IdTerminal", id);
-            if (terminal == null) return Results.NotFound();
-            terminal["Restart"] = body?["Restart"]?.GetValue<bool>() ?? false;
-            Write(root);
-            return Json(terminal);
+            var restart = (await JsonNode.ParseAsync(request.Body))?["Restart"]?.GetValue<bool>() ?? false;
+            return Change(root =>
+            {
+                var terminal = Find(root, "terminales", "IdTerminal", id);
+                if (terminal == null) return Results.NotFound();
+                terminal["Restart"] = restart;
+                return Json(terminal);
+            });
         });
-        api.MapPost("/terminales/status", (string terminal, int status) =>
+        api.MapPost("/terminales/status", (string terminal, int status) => Change(root =>
         {
-            var root = Read();
             var found = Find(root, "terminales", "IdTerminal", terminal);
             if (found == null) return Results.NotFound();
             found["Status"] = status;
             root["estados"].AsArray().Add(new JsonObject { ["IdTerminal"] = terminal, ["Status"] = status, ["Fecha"] = DateTime.UtcNow.ToString("o") });
-            Write(root);
             return Results.Ok();
-        });
+        }));
         api.MapGet("/terminales/links/{id}", (int id) =>
         {
             var links = Read()["links"].AsArray()
@@ -113,12 +112,22 @@ public static class JackpotApi
         });
         app.MapGet("/images/{**path}", () => Results.File(Path.Combine(AppContext.BaseDirectory, "blank.png"), "image/png"));
 
-        IResult Append(string list, JsonObject item)
+        IResult Append(string list, JsonObject item) => Change(root =>
         {
-            var root = Read();
             root[list].AsArray().Add(item);
-            Write(root);
             return Results.Ok();
+        });
+
+        // Reads, changes and writes the data as one step, so that concurrent notices are all kept.
+        IResult Change(Func<JsonNode, IResult> change)
+        {
+            lock (FileLock)
+            {
+                var root = Read();
+                var result = change(root);
+                Write(root);
+                return result;
+            }
         }
 
         return app;

@@ -22,6 +22,7 @@ namespace CI.HttpClient
 
         public void Get(Uri uri, HttpCompletionOption completionOption, Action<HttpResponseMessage> responseCallback)
         {
+            var post = EngineLoop.Poster();
             Task.Run(async () =>
             {
                 var message = new HttpResponseMessage();
@@ -35,7 +36,7 @@ namespace CI.HttpClient
                 {
                     message.StatusCode = 0;
                 }
-                EngineLoop.Post(() => responseCallback?.Invoke(message));
+                post(() => responseCallback?.Invoke(message));
             });
         }
     }

@@ -363,7 +363,8 @@ namespace UnityEngine
         internal static readonly List<GameObject> objects = new List<GameObject>();
         internal static readonly List<Coroutine> coroutines = new List<Coroutine>();
         internal static readonly List<InvokeEntry> invokes = new List<InvokeEntry>();
-        internal static readonly ConcurrentQueue<Action> mainThread = new ConcurrentQueue<Action>();
+        internal static readonly ConcurrentQueue<(int, Action)> mainThread = new ConcurrentQueue<(int, Action)>();
+        private static int generation;
         internal static int frame;
         private static readonly Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
 
@@ -377,7 +378,14 @@ namespace UnityEngine
         public static bool QuitRequested { get; internal set; }
 
         /// <summary>Queues an action for the main loop; safe from any thread.</summary>
-        public static void Post(Action action) => mainThread.Enqueue(action);
+        public static void Post(Action action) => mainThread.Enqueue((generation, action));
+
+        /// <summary>A callback for the main loop that is dropped if the loop is Reset before it runs.</summary>
+        internal static Action<Action> Poster()
+        {
+            int current = generation;
+            return action => mainThread.Enqueue((current, action));
+        }
 
         public static void Step(float deltaTime)
         {
@@ -414,9 +422,9 @@ namespace UnityEngine
 
             DG.Tweening.DOTween.Update(deltaTime);
 
-            while (mainThread.TryDequeue(out var action))
+            while (mainThread.TryDequeue(out var queued))
             {
-                try { action(); }
+                try { if (queued.Item1 == generation) queued.Item2(); }
                 catch (Exception ex) { Debug.LogException(ex); }
             }
         }
@@ -428,7 +436,7 @@ namespace UnityEngine
             objects.Clear();
             coroutines.Clear();
             invokes.Clear();
-            while (mainThread.TryDequeue(out _)) { }
+            generation++;
             DG.Tweening.DOTween.KillAll();
             SceneManager.ResetScenes();
             Time.time = 0;
@@ -456,6 +464,11 @@ namespace UnityEngine
 
         internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine)
         {
+            if (owner.destroyed || !owner.gameObject.activeInHierarchy)
+            {
+                Debug.LogError($"Coroutine couldn't be started because the game object '{owner.name}' is inactive!");
+                return null;
+            }
             var co = new Coroutine { owner = owner, root = routine };
             co.stack.Push(routine);
             coroutines.Add(co);

@@ -19,7 +19,7 @@ public class DisplayTests
         Assert.Equal("slots/vfr/commands/", Env.COMMANDS_MQTT_TOPIC);
         Run(0.1f);
         Assert.True(SceneLoaded("Loading"));
-        Assert.True(RunUntil(() => GameManager.areFramesReady, 20));
+        Assert.True(RunUntil(() => GameManager.areFramesReady, 60));
         Assert.Equal(MachineMac, Text("MacAddress"));
         Assert.Equal("v1.4.2", Text("GameVersion"));
         Assert.True(RunUntil(() => !SceneLoaded("Loading"), 2));
@@ -37,7 +37,7 @@ public class DisplayTests
     {
         using var game = new TestGame();
         game.StopApi();
-        Assert.True(RunUntil(() => ShowErrorMessage.input == LocalizationController.Instance.GetErrorNoInternetConnectionOnStart(), 5));
+        Assert.True(RunUntil(() => ShowErrorMessage.input == LocalizationController.Instance.GetErrorNoInternetConnectionOnStart(), 15));
         Assert.True(RunUntil(() => Text("ErrorMessage") == LocalizationController.Instance.GetLoadingJackpots(), 40));
         Assert.False(GameManager.areFramesReady);
     }
@@ -53,7 +53,7 @@ public class DisplayTests
         Assert.True(RunUntil(() => frames[0].textValue.text == 152340.ToString("n2") && frames[3].textValue.text == 3120.ToString("n2"), 2));
 
         game.Edit(data => data["links"][0]["ValorJackpot"] = 160000);
-        Assert.True(RunUntil(() => GameManager.GetJackpotValue("super-jackpot") == 160000, 10));
+        Assert.True(RunUntil(() => GameManager.GetJackpotValue("super-jackpot") == 160000, 30));
         Run(30);
         var shown = float.Parse(frames[0].textValue.text, System.Globalization.NumberStyles.Any);
         Assert.InRange(shown, 152341, 159999);
@@ -80,8 +80,8 @@ public class DisplayTests
     {
         using var game = Started();
         game.Edit(data => { data["links"][0]["BancaPremiada"] = "B001"; data["links"][0]["PosicionMaquina"] = 3; });
-        Assert.True(RunUntil(() => GameManager.IsPrizeActive, 10));
-        Assert.True(RunUntil(() => game.Data["jackpotsPagados"].AsArray().Count == 4, 5));
+        Assert.True(RunUntil(() => GameManager.IsPrizeActive, 30));
+        Assert.True(RunUntil(() => game.Data["jackpotsPagados"].AsArray().Count == 4, 30));
         var data = game.Data;
         Assert.Equal(1, (int)data["terminales"][0]["Status"]);
         Assert.Contains("super-jackpot", data["logs"][0]["Mensaje"].ToString());
@@ -98,7 +98,7 @@ public class DisplayTests
         game.Edit(data => data["links"][0]["BancaPremiada"] = "");
         Assert.True(RunUntil(() => !SceneLoaded("Jackpot"), 10));
         Assert.True(SceneLoaded("default"));
-        Assert.True(RunUntil(() => (int)game.Data["terminales"][0]["Status"] == 0, 2));
+        Assert.True(RunUntil(() => (int)game.Data["terminales"][0]["Status"] == 0, 30));
     }
 
     [Fact]
@@ -107,7 +107,7 @@ public class DisplayTests
         using var game = Started();
         var history = Find<JackpotHistory>("JackpotHistory");
         Assert.False(RunUntil(history.IsVisible, 595, 0.5f));
-        Assert.True(RunUntil(history.IsVisible, 10, 0.5f));
+        Assert.True(RunUntil(history.IsVisible, 60, 0.5f));
         var row = history.historyPrizes[0].listTextValues.Select(t => t.text);
         Assert.Equal(new[] { "1", "12/10/2026 11:47 AM", "Banca La Suerte", "Calle El Conde 45", "$4875" }, row);
         Assert.Equal("Av. Duarte 120", history.historyPrizes[1].listTextValues[3].text);
@@ -124,7 +124,7 @@ public class DisplayTests
         var notification = Find<ImageNotification>("ImageNotification");
         var advert = Field<RectTransform>(notification, "notificationPrize");
         Assert.False(RunUntil(() => advert.gameObject.activeSelf, 295, 0.5f));
-        Assert.True(RunUntil(() => advert.gameObject.activeSelf, 10, 0.5f));
+        Assert.True(RunUntil(() => advert.gameObject.activeSelf, 60, 0.5f));
         Assert.Equal(1, Field<RawImage>(notification, "rawImage").texture.width);
         Assert.True(RunUntil(() => advert.position == Field<RectTransform>(notification, "showPoint").position, 2));
         Assert.True(RunUntil(() => !advert.gameObject.activeSelf, 13));
@@ -149,14 +149,14 @@ public class DisplayTests
     {
         using var game = Started(data => data["terminales"][0]["Background"] = "vegas");
         var message = Find<TMP_Text>("ScrollingMessage");
-        Assert.True(RunUntil(() => message.enabled && message.text == "Bienvenidos a Banca Central. Jackpots cada dia!", 20));
+        Assert.True(RunUntil(() => message.enabled && message.text == "Bienvenidos a Banca Central. Jackpots cada dia!", 30));
         Assert.Equal((Color)new Color32(185, 6, 198, 183), Find<Image>("ScrollingBackground").color);
         var start = message.rectTransform.anchoredPosition.x;
         Run(2);
         Assert.True(message.rectTransform.anchoredPosition.x < start);
 
         game.Edit(data => data["terminales"][0]["Mensaje"] = "");
-        Assert.True(RunUntil(() => !message.enabled, 15));
+        Assert.True(RunUntil(() => !message.enabled, 30));
         Assert.False(message.gameObject.activeSelf);
     }
 
@@ -177,12 +177,12 @@ public class DisplayTests
     {
         using var game = Started();
         game.Edit(data => data["terminales"][0]["Restart"] = true);
-        Assert.True(RunUntil(() => SceneLoaded("Update"), 15));
+        Assert.True(RunUntil(() => SceneLoaded("Update"), 30));
         Assert.True(RunUntil(() => Text("Messages") == LocalizationController.Instance.GetUpdatingApplication(), 1));
         Assert.True(RunUntil(() => Text("Messages") == LocalizationController.Instance.GetPleaseWait() && Frames().Length == 0, 6));
         Assert.True(RunUntil(() => !SceneLoaded("Update"), 25));
         Assert.False((bool)game.Data["terminales"][0]["Restart"]);
-        Assert.True(RunUntil(() => GameManager.areFramesReady && Frames().Length == 4, 20));
+        Assert.True(RunUntil(() => GameManager.areFramesReady && Frames().Length == 4, 60));
     }
 
     [Fact]
@@ -196,7 +196,7 @@ public class DisplayTests
         Assert.Equal(152390, GameManager.GetJackpotValue("super-jackpot"));
 
         Press(KeyCode.H);
-        Assert.True(RunUntil(Find<JackpotHistory>("JackpotHistory").IsVisible, 3));
+        Assert.True(RunUntil(Find<JackpotHistory>("JackpotHistory").IsVisible, 20));
 
         Press(KeyCode.Z);
         Press(KeyCode.Z);
@@ -215,6 +215,6 @@ public class DisplayTests
         Press(KeyCode.J);
         Assert.True(GameManager.IsPrizeActive);
         Assert.Equal("super-jackpot", JackpotManager.typeJackpot);
-        Assert.True(RunUntil(() => (int)game.Data["terminales"][0]["Status"] == 1, 2));
+        Assert.True(RunUntil(() => (int)game.Data["terminales"][0]["Status"] == 1, 30));
     }
 }

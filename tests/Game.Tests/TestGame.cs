@@ -29,7 +29,7 @@ public sealed class TestGame : IDisposable
     public string Url => $"http://127.0.0.1:{Port}/";
     public JsonNode Data => JsonNode.Parse(File.ReadAllText(DataFile));
 
-    public TestGame(Action<JsonNode> edit = null, bool testing = false, string testingMac = "TESTINGMAC01", bool start = true)
+    public TestGame(Action<JsonNode> edit = null, bool testing = false, string testingMac = "TESTINGMAC01")
     {
         EngineLoop.Reset();
         ResetStatics();
@@ -38,14 +38,8 @@ public sealed class TestGame : IDisposable
         // No broker in most tests: the connection watchdog must not lock the display during them.
         Edit(data => data["mqtt"]["mqttTimeout"] = 3600);
         if (edit != null) Edit(edit);
-        if (!start) return;
         Scenes.Load(testing, testingMac);
-        UseApi();
-    }
-
-    /// <summary>The encrypted settings point at port 5080; the tests' stand-in listens on its own port.</summary>
-    public void UseApi()
-    {
+        // The encrypted settings point at port 5080; the tests' stand-in listens on its own port.
         EnvLoader.ParseAndSetEnv($"API_BASE_URL={Url}api/\nIMAGE_URL={Url}api/anuncios/terminal/\nFRAMES_URL={Url}images/frames/\nLOGOS_URL={Url}images/logos/");
     }
 
