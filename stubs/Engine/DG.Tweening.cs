@@ -7,8 +7,8 @@ using UnityEngine.UI;
 
 namespace DG.Tweening
 {
-    public enum LoopType { Restart, Yoyo, Incremental }
-    public enum Ease { Unset, Linear, InQuad, OutQuad, InOutQuad, Flash }
+    public enum LoopType { Restart, Yoyo }
+    public enum Ease { Linear, OutQuad, Flash }
     public enum RotateMode { Fast, FastBeyond360, WorldAxisAdd, LocalAxisAdd }
 
     public abstract class Tween
@@ -28,8 +28,6 @@ namespace DG.Tweening
             killed = true;
             (this as Sequence)?.KillAll();
         }
-
-        public bool IsActive() => !killed;
 
         internal void Finish()
         {
@@ -81,16 +79,7 @@ namespace DG.Tweening
             return -1f;
         }
 
-        internal float Eased(float p)
-        {
-            switch (ease)
-            {
-                case Ease.InQuad: return p * p;
-                case Ease.OutQuad: return -p * (p - 2f);
-                case Ease.InOutQuad: return p < 0.5f ? 2f * p * p : -1f + (4f - 2f * p) * p;
-                default: return p;
-            }
-        }
+        internal float Eased(float p) => ease == Ease.OutQuad ? -p * (p - 2f) : p;
     }
 
     public class Tweener : Tween

@@ -71,8 +71,6 @@ namespace UnityEngine
         public Transform transform { get; internal set; }
         public GameObject gameObject => this;
 
-        public GameObject() : this("New Game Object") { }
-
         public GameObject(string name)
         {
             this.name = name;
@@ -86,7 +84,6 @@ namespace UnityEngine
         public bool activeSelf => active;
         public bool activeInHierarchy => active && !destroyed && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
         public Scene scene => new Scene(transform.root.gameObject.sceneData);
-        public bool CompareTag(string t) => tag == t;
 
         public void SetActive(bool value)
         {
@@ -141,14 +138,6 @@ namespace UnityEngine
         }
 
         public T GetComponent<T>() => components.Where(c => !c.destroyed).OfType<T>().FirstOrDefault();
-        public T GetComponentInChildren<T>() => GetComponentsInChildren<T>().FirstOrDefault();
-
-        public T[] GetComponentsInChildren<T>()
-        {
-            return components.Where(c => !c.destroyed).OfType<T>()
-                .Concat(transform.children.SelectMany(t => t.gameObject.GetComponentsInChildren<T>())).ToArray();
-        }
-
         public bool TryGetComponent<T>(out T component)
         {
             component = GetComponent<T>();
@@ -185,7 +174,6 @@ namespace UnityEngine
         public Transform transform => gameObject.transform;
         public string tag { get => gameObject.tag; set => gameObject.tag = value; }
         public T GetComponent<T>() => gameObject.GetComponent<T>();
-        public T GetComponentInChildren<T>() => gameObject.GetComponentInChildren<T>();
         public bool TryGetComponent<T>(out T component) => gameObject.TryGetComponent(out component);
 
         internal void DestroyComponent()
@@ -237,8 +225,6 @@ namespace UnityEngine
         public void Invoke(string methodName, float time) => EngineLoop.AddInvoke(this, methodName, time, -1f);
         public void InvokeRepeating(string methodName, float time, float repeatRate) => EngineLoop.AddInvoke(this, methodName, time, repeatRate);
         public void CancelInvoke(string methodName) => EngineLoop.invokes.RemoveAll(i => i.owner == this && i.method == methodName);
-        public void CancelInvoke() => EngineLoop.invokes.RemoveAll(i => i.owner == this);
-        public bool IsInvoking(string methodName) => EngineLoop.invokes.Any(i => i.owner == this && i.method == methodName);
     }
 
     public class Transform : Component, IEnumerable
@@ -351,7 +337,6 @@ namespace UnityEngine
     {
         private volatile bool finished;
         public bool isDone { get => finished; internal set => finished = value; }
-        public float progress => isDone ? 1f : 0f;
     }
 
     /// <summary>

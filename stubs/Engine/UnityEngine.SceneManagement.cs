@@ -20,7 +20,6 @@ namespace UnityEngine.SceneManagement
         internal Scene(SceneData data) { this.data = data; }
         public string name => data?.name;
         public bool isLoaded => data != null && data.loaded;
-        public bool IsValid() => data != null;
     }
 
     public static class SceneManager
@@ -41,7 +40,6 @@ namespace UnityEngine.SceneManagement
         public static int sceneCount => scenes.Count;
         public static Scene GetSceneAt(int index) => new Scene(scenes[index]);
         public static Scene GetSceneByName(string name) => new Scene(scenes.FirstOrDefault(s => s.name == name));
-        public static Scene GetActiveScene() => new Scene(mainScene);
 
         public static void LoadScene(string sceneName, LoadSceneMode mode)
         {

@@ -112,8 +112,6 @@ namespace UnityEngine
         public const float Rad2Deg = 180f / MathF.PI;
         public static float Abs(float f) => Math.Abs(f);
         public static int Min(int a, int b) => Math.Min(a, b);
-        public static float Min(float a, float b) => Math.Min(a, b);
-        public static float Clamp01(float value) => Math.Clamp(value, 0f, 1f);
     }
 
     public static class Random
@@ -166,14 +164,9 @@ namespace UnityEngine
 
     public static class Debug
     {
-        /// <summary>Every line logged, for the host to show or a test to read.</summary>
-        public static event Action<LogType, string> Logged;
-
         private static void Write(LogType type, object message)
         {
-            var text = message?.ToString();
-            if (Logged != null) Logged(type, text);
-            else Console.WriteLine(type == LogType.Log ? text : $"{type}: {text}");
+            Console.WriteLine(type == LogType.Log ? $"{message}" : $"{type}: {message}");
         }
 
         public static void Log(object message) => Write(LogType.Log, message);
@@ -184,7 +177,6 @@ namespace UnityEngine
 
     public static class Application
     {
-        public static string dataPath => AppContext.BaseDirectory;
         public static string streamingAssetsPath => Path.Combine(AppContext.BaseDirectory, "StreamingAssets");
 
         /// <summary>Set by the host before the game starts; defaults to a folder beside the build.</summary>
@@ -223,7 +215,6 @@ namespace UnityEngine
         public static void SetFloat(string key, float value) => Values[key] = JsonSerializer.SerializeToElement(value);
         public static string GetString(string key) => Values.TryGetValue(key, out var v) && v.ValueKind == JsonValueKind.String ? v.GetString() : "";
         public static float GetFloat(string key) => Values.TryGetValue(key, out var v) && v.ValueKind == JsonValueKind.Number ? v.GetSingle() : 0f;
-        public static void DeleteAll() => Values.Clear();
 
         public static void Save()
         {

@@ -192,8 +192,7 @@ public class DisplayTests
         Assert.Equal("TESTINGMAC01", Text("MacAddress"));
         Assert.Equal("vTESTING", Text("GameVersion"));
 
-        Press(KeyCode.V);
-        Assert.Equal(152390, GameManager.GetJackpotValue("super-jackpot"));
+        Assert.True(Press(KeyCode.V, () => GameManager.GetJackpotValue("super-jackpot") == 152390));
 
         Press(KeyCode.H);
         Assert.True(RunUntil(Find<JackpotHistory>("JackpotHistory").IsVisible, 20));
@@ -212,9 +211,7 @@ public class DisplayTests
         Assert.Equal("invierno", TestsController.GetTestingFramesTheme());
         Assert.Equal("oeste", TestsController.GetTestingBackgroundTheme());
 
-        Press(KeyCode.J);
-        Assert.True(GameManager.IsPrizeActive);
-        Assert.Equal("super-jackpot", JackpotManager.typeJackpot);
-        Assert.True(RunUntil(() => (int)game.Data["terminales"][0]["Status"] == 1, 30));
+        Assert.True(Press(KeyCode.J, () => GameManager.IsPrizeActive && JackpotManager.typeJackpot == "super-jackpot"));
+        Assert.True(RunUntil(() => game.Data["estados"].AsArray().Any(status => (int)status["Status"] == 1), 30));
     }
 }

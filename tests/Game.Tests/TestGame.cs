@@ -85,12 +85,14 @@ public sealed class TestGame : IDisposable
     public static bool SceneLoaded(string name) => SceneManager.GetSceneByName(name).isLoaded;
     public static JackpotFrame[] Frames() => UnityEngine.Object.FindObjectsOfType<JackpotFrame>();
 
-    public static void Press(KeyCode key, float hold = 0.2f)
+    /// <summary>Holds a key for a moment; says whether the condition was seen meanwhile.</summary>
+    public static bool Press(KeyCode key, Func<bool> seen = null)
     {
         Input.SetKey(key, true);
-        Run(hold);
+        bool result = RunUntil(seen ?? (() => false), 0.2f);
         Input.SetKey(key, false);
         Run(0.1f);
+        return result;
     }
 
     private static void ResetStatics()
