@@ -44,7 +44,6 @@ namespace UnityEngine
         public static void Destroy(Object obj)
         {
             if (obj is GameObject go) go.DestroyTree();
-            else if (obj is Component c && !(c is Transform)) c.DestroyComponent();
         }
 
         public static void DontDestroyOnLoad(Object target)
@@ -98,9 +97,7 @@ namespace UnityEngine
         {
             foreach (var mb in Behaviours().ToList())
             {
-                if (mb.destroyed || !mb.gameObject.activeInHierarchy) continue;
-                if (!mb.awoken) { mb.awoken = true; EngineLoop.Call(mb, "Awake"); }
-                if (mb.enabled && !mb.destroyed) EngineLoop.Call(mb, "OnEnable");
+                if (!mb.destroyed && mb.gameObject.activeInHierarchy) mb.Awaken();
             }
         }
 
@@ -128,12 +125,7 @@ namespace UnityEngine
             var component = (Component)Activator.CreateInstance(type, true);
             component.gameObject = this;
             components.Add(component);
-            if (component is MonoBehaviour mb && activeInHierarchy)
-            {
-                mb.awoken = true;
-                EngineLoop.Call(mb, "Awake");
-                if (mb.enabled && !mb.destroyed) EngineLoop.Call(mb, "OnEnable");
-            }
+            if (component is MonoBehaviour mb && activeInHierarchy) mb.Awaken();
             return component;
         }
 
@@ -157,7 +149,7 @@ namespace UnityEngine
             foreach (var child in transform.children.ToList()) child.gameObject.DestroyTree();
             foreach (var mb in components.OfType<MonoBehaviour>().ToList())
             {
-                if (mb.enabled && mb.awoken && activeInHierarchy) EngineLoop.Call(mb, "OnDisable");
+                if (mb.enabled && mb.awoken && activeInHierarchy) mb.Disable();
                 if (mb.awoken) EngineLoop.Call(mb, "OnDestroy");
                 EngineLoop.StopAll(mb);
             }
@@ -175,18 +167,6 @@ namespace UnityEngine
         public string tag { get => gameObject.tag; set => gameObject.tag = value; }
         public T GetComponent<T>() => gameObject.GetComponent<T>();
         public bool TryGetComponent<T>(out T component) => gameObject.TryGetComponent(out component);
-
-        internal void DestroyComponent()
-        {
-            if (this is MonoBehaviour mb)
-            {
-                if (mb.enabled && mb.awoken && gameObject.activeInHierarchy) EngineLoop.Call(mb, "OnDisable");
-                if (mb.awoken) EngineLoop.Call(mb, "OnDestroy");
-                EngineLoop.StopAll(mb);
-            }
-            destroyed = true;
-            gameObject.components.Remove(this);
-        }
     }
 
     public class Behaviour : Component
@@ -217,6 +197,17 @@ namespace UnityEngine
         internal bool started;
 
         internal void Disable() => EngineLoop.Call(this, "OnDisable");
+
+        /// <summary>Awake once, then OnEnable when enabled: what a component gets when its object becomes active.</summary>
+        internal void Awaken()
+        {
+            if (!awoken)
+            {
+                awoken = true;
+                EngineLoop.Call(this, "Awake");
+            }
+            if (enabled && !destroyed) EngineLoop.Call(this, "OnEnable");
+        }
 
         public Coroutine StartCoroutine(IEnumerator routine) => EngineLoop.StartCoroutine(this, routine);
         public void StopCoroutine(Coroutine routine) { if (routine != null) routine.done = true; }
