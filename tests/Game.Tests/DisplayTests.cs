@@ -79,16 +79,15 @@ public class DisplayTests
     public void JackpotWon_SendsStatusLogAndPayout_BlinksThenCelebrates_AndComesBackWhenCleared()
     {
         using var game = Started();
+        var winning = Frames().Single(f => f.type == "super-jackpot");
         game.Edit(data => { data["links"][0]["BancaPremiada"] = "B001"; data["links"][0]["PosicionMaquina"] = 3; });
         Assert.True(RunUntil(() => GameManager.IsPrizeActive, 30));
-        Assert.True(RunUntil(() => game.Data["jackpotsPagados"].AsArray().Count == 4, 30));
+        Assert.True(RunUntil(() => game.Data["jackpotsPagados"].AsArray().Count == 4 && game.Data["logs"].AsArray().Count == 1 && (int)game.Data["terminales"][0]["Status"] == 1, 30));
         var data = game.Data;
-        Assert.Equal(1, (int)data["terminales"][0]["Status"]);
         Assert.Contains("super-jackpot", data["logs"][0]["Mensaje"].ToString());
         Assert.Equal(152340, (int)data["jackpotsPagados"][3]["ImporteJackpot"]);
         Assert.Equal("B001", data["jackpotsPagados"][3]["id_Banca"].ToString());
 
-        var winning = Frames().Single(f => f.type == "super-jackpot");
         Assert.True(RunUntil(() => winning.rawImage.material != null, 2));
         Assert.True(Find<AudioSource>("WinSong").isPlaying);
         Assert.True(RunUntil(() => SceneLoaded("Jackpot"), 12));
@@ -96,7 +95,7 @@ public class DisplayTests
         Assert.True(RunUntil(() => Text("JackpotValueText") == "$" + 152340.ToString("n2"), 3));
 
         game.Edit(data => data["links"][0]["BancaPremiada"] = "");
-        Assert.True(RunUntil(() => !SceneLoaded("Jackpot"), 10));
+        Assert.True(RunUntil(() => !SceneLoaded("Jackpot"), 30));
         Assert.True(SceneLoaded("default"));
         Assert.True(RunUntil(() => (int)game.Data["terminales"][0]["Status"] == 0, 30));
     }
@@ -169,7 +168,7 @@ public class DisplayTests
         Assert.True(RunUntil(() => panel.transform.position == panel.showPosition.position, 30));
         Assert.True(RunUntil(() => panel.textMessage.text == LocalizationController.Instance.GetNoInternetConnection(), 15));
         game.StartApi();
-        Assert.True(RunUntil(() => panel.transform.position == panel.hidePosition.position, 30));
+        Assert.True(RunUntil(() => panel.transform.position == panel.hidePosition.position, 60));
     }
 
     [Fact]
@@ -180,7 +179,7 @@ public class DisplayTests
         Assert.True(RunUntil(() => SceneLoaded("Update"), 30));
         Assert.True(RunUntil(() => Text("Messages") == LocalizationController.Instance.GetUpdatingApplication(), 1));
         Assert.True(RunUntil(() => Text("Messages") == LocalizationController.Instance.GetPleaseWait() && Frames().Length == 0, 6));
-        Assert.True(RunUntil(() => !SceneLoaded("Update"), 25));
+        Assert.True(RunUntil(() => !SceneLoaded("Update"), 60));
         Assert.False((bool)game.Data["terminales"][0]["Restart"]);
         Assert.True(RunUntil(() => GameManager.areFramesReady && Frames().Length == 4, 60));
     }

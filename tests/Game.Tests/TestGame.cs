@@ -65,7 +65,7 @@ public sealed class TestGame : IDisposable
         {
             EngineLoop.Step(step);
             if (done()) return true;
-            Thread.Sleep(3);
+            Thread.Sleep(5);
         }
         return done();
     }
