@@ -9,6 +9,7 @@ using System.Threading;
 using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 
 public static class Program
 {
@@ -51,12 +52,29 @@ public static class Program
         EngineLoop.Step(0.1f);
     }
 
+    /// <summary>The loaded scenes, then every text and picture that a viewer of the 1920×1080 screen sees.</summary>
     private static string Screen()
     {
         var scenes = Enumerable.Range(0, SceneManager.sceneCount).Select(i => SceneManager.GetSceneAt(i).name);
-        var texts = UnityEngine.Object.FindObjectsOfType<TMP_Text>().Where(t => t.enabled && !string.IsNullOrEmpty(t.text)).Select(t => $"  {t.name}: {t.text}");
-        return $"== Screen [{string.Join(", ", scenes)}]\n{string.Join("\n", texts)}";
+        var shown = UnityEngine.Object.FindObjectsOfType<Graphic>().Where(g => g.enabled && OnScreen(g.rectTransform)).Select(Line).Where(line => line != null);
+        return $"== Screen [{string.Join(", ", scenes)}]\n{string.Join("\n", shown)}";
     }
+
+    /// <summary>Whether the rect, its position give or take half its size, overlaps the screen.</summary>
+    private static bool OnScreen(RectTransform rect) =>
+        Math.Abs(rect.position.x - 960) < 960 + rect.sizeDelta.x / 2 && Math.Abs(rect.position.y - 540) < 540 + rect.sizeDelta.y / 2;
+
+    private static string Line(Graphic graphic) => graphic switch
+    {
+        TMP_Text text when string.IsNullOrEmpty(text.text) => null,
+        TMP_Text text when text.color == Color.white => $"  {text.name}: {text.text}",
+        TMP_Text text => $"  {text.name} [#{string.Concat(new[] { text.color.r, text.color.g, text.color.b }.Select(v => ((int)Math.Round(v * 255)).ToString("X2")))}]: {text.text}",
+        Image image => $"  {image.name}: {(string.IsNullOrEmpty(image.sprite?.name) ? Size(image.sprite?.texture) : image.sprite.name)}",
+        RawImage raw => $"  {raw.name}: {Size(raw.texture)}",
+        _ => null,
+    };
+
+    private static string Size(Texture texture) => texture == null ? "none" : $"{texture.width}x{texture.height}";
 
     /// <summary>Letters, digits and arrows; each is held for 0.6 s so that an arrow then a digit make a combo.</summary>
     private static void ReadKeys()

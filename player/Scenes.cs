@@ -67,6 +67,22 @@ public static class Scenes
     }
 
     private static T Comp<T>(string name, Transform parent = null) where T : Component => Obj(name, parent).AddComponent<T>();
+
+    private static T At<T>(T component, float x, float y) where T : Component
+    {
+        component.transform.localPosition = new Vector3(x, y, 0);
+        return component;
+    }
+
+    /// <summary>Places the object (within its parent) and gives it a picture: a blank sprite named after it, as the scene's art.</summary>
+    private static T Shown<T>(T component, float x, float y) where T : Component
+    {
+        At(component, x, y);
+        var image = component.GetComponent<Image>() ?? component.gameObject.AddComponent<Image>();
+        image.sprite = new Sprite { name = component.name.ToLowerInvariant() };
+        return component;
+    }
+
     private static List<Sprite> Sprites(int count) => Enumerable.Range(0, count).Select(i => new Sprite { name = "frame" + i }).ToList();
 
     private static void BuildMain(bool testing, string testingMac, string version)
@@ -77,13 +93,15 @@ public static class Scenes
         Make<LocalizationController>("LocalizationController", null);
         Make<GameManager>("GameManager", null);
 
-        var framesCanvas = Obj("FramesCanvas", null, GameManager.FRAMES_CANVAS_TAG);
+        // The frames are anchored at the top left of the screen.
+        var framesCanvas = Point("FramesCanvas", 0, 1080, null, GameManager.FRAMES_CANVAS_TAG).gameObject;
         var layout = framesCanvas.AddComponent<VerticalLayoutGroup>();
         var prefabs = Obj("Prefabs", null, null, false).transform;
         var frame = Obj("JackpotFrame", prefabs, "Frame", false);
-        Set(frame.AddComponent<JackpotFrame>(), ("textTitle", Text("Title", frame.transform)), ("textValue", Text("Value", frame.transform)), ("rawImage", Comp<RawImage>("Image", frame.transform)));
+        ((RectTransform)frame.transform).anchoredPosition = new Vector2(960, -200);
+        Set(frame.AddComponent<JackpotFrame>(), ("textTitle", Text("Title", frame.transform)), ("textValue", Text("Value", frame.transform)), ("rawImage", Comp<RawImage>("FrameImage", frame.transform)));
         var jackpotBackdrop = Obj("JackpotBackdrop", null, null, false);
-        Make<AssetManager>("AssetManager", null, ("macAddressTMP", Text("MacAddress")), ("gameVersionTMP", Text("GameVersion")),
+        Make<AssetManager>("AssetManager", null, ("macAddressTMP", At(Text("MacAddress"), 200, 40)), ("gameVersionTMP", At(Text("GameVersion"), 1800, 40)),
             ("frameTemplate", frame), ("jackpotElements", new List<GameObject> { jackpotBackdrop }));
 
         Make<MacController>("MacController", null);
@@ -99,13 +117,15 @@ public static class Scenes
         Make<MqttGameRestarter>("MqttGameRestarter", null);
 
         var hide = Point("ErrorHide", 960, -200);
-        var error = Make<ErrorNotificationBehavior>("ErrorNotification", null, ("textMessage", Text("ErrorText")), ("hidePosition", hide), ("showPosition", Point("ErrorShow", 960, 100)));
+        var error = Obj("ErrorNotification", null, null, false);
+        Set(error.AddComponent<ErrorNotificationBehavior>(), ("textMessage", Text("ErrorText", error.transform)), ("hidePosition", hide), ("showPosition", Point("ErrorShow", 960, 100)));
         error.transform.position = hide.position;
+        error.SetActive(true);
     }
 
     private static void BuildLoading()
     {
-        var canvas = Obj("LoadingCanvas").transform;
+        var canvas = Point("LoadingCanvas", 960, 540);
         Make<LoadingTextIInfo>("Info", canvas, ("macAddress_TMP", Text("LoadingMac", canvas)), ("gameVersion_TMP", Text("LoadingVersion", canvas)));
         var message = Obj("ErrorMessage", canvas, null, false);
         message.AddComponent<TextMeshProUGUI>();
@@ -115,33 +135,37 @@ public static class Scenes
 
     private static void BuildUI()
     {
-        var canvas = Point("UICanvas", 0, 0);
+        var canvas = Point("UICanvas", 960, 540);
         canvas.sizeDelta = new Vector2(1920, 1080);
+        var historyHide = Point("HistoryHide", 3000, 540);
+        var historyObject = Obj("JackpotHistory", canvas, null, false);
+        var panel = historyObject.transform;
+        panel.position = historyHide.position;
         var rows = Enumerable.Range(0, 5).Select(row => new PrizeRecords
         {
-            listTextValues = Enumerable.Range(0, 5).Select(column => Text($"History{row}.{column}", canvas)).ToList()
+            listTextValues = Enumerable.Range(0, 5).Select(column => At(Text($"History{row}.{column}", panel), 300 * column - 600, 200 - 100 * row)).ToList()
         }).ToList();
-        var historyObject = Obj("JackpotHistory", canvas, null, false);
         historyObject.AddComponent<AudioSource>();
-        var history = Set(historyObject.AddComponent<JackpotHistory>(), ("logo", Comp<Image>("Logo", canvas)), ("historyPrizes", rows),
-            ("prizeBlinking", Obj("PrizeBlinking", canvas)), ("showPosition", Point("HistoryShow", 960, 540)), ("hidePosition", Point("HistoryHide", 3000, 540)));
+        var history = Set(historyObject.AddComponent<JackpotHistory>(), ("logo", At(Comp<Image>("Logo", panel), 0, 350)), ("historyPrizes", rows),
+            ("prizeBlinking", Obj("PrizeBlinking", panel)), ("showPosition", Point("HistoryShow", 960, 540)), ("hidePosition", historyHide));
         historyObject.SetActive(true);
 
         var message = Text("ScrollingMessage", canvas);
         message.enabled = false;
-        var scrollBackground = Comp<Image>("ScrollingBackground", canvas);
+        var scrollBackground = Shown(Comp<Image>("ScrollingBackground", canvas), 0, 0);
+        scrollBackground.rectTransform.sizeDelta = new Vector2(1920, 100);
         scrollBackground.enabled = false;
         Make<TextScroller>("TextScroller", canvas, ("scrollingMessageBackground", scrollBackground), ("message", message), ("canvas", canvas),
-            ("container", Point("Container", 0, 0, canvas)), ("startPoint", Point("StartPoint", 0, 0, canvas)), ("hidePoint", Point("HidePoint", -2000, 0, canvas)));
+            ("container", Point("Container", 960, 540, canvas)), ("startPoint", Point("StartPoint", 960, 540, canvas)), ("hidePoint", Point("HidePoint", -1040, 540, canvas)));
 
-        var advert = Point("Advert", 0, 0, canvas);
+        var advert = Point("Advert", 960, -600, canvas);
         Make<ImageNotification>("ImageNotification", canvas, ("notificationPrize", advert), ("rawImage", Comp<RawImage>("AdvertImage", advert)),
             ("showPoint", Point("AdvertShow", 960, 540)), ("hidePoint", Point("AdvertHide", 960, -600)), ("history", history));
     }
 
     private static void BuildJackpot()
     {
-        var canvas = Obj("JackpotCanvas").transform;
+        var canvas = Point("JackpotCanvas", 960, 540);
         var score = Obj("ScorePanel", canvas).transform;
         FireworksController Fireworks(string name) => Make<FireworksController>(name, canvas, ("particleSystems", new List<ParticleSystem> { Comp<ParticleSystem>(name + "Particles", canvas) }));
         Make<JackpotWin>("JackpotWin", canvas, ("winScreenCG", canvas.gameObject.AddComponent<CanvasGroup>()), ("scorePanel", score),
@@ -150,7 +174,7 @@ public static class Scenes
             ("coinRewardPS", Comp<ParticleSystem>("CoinReward", canvas)), ("coinRainAudio", Comp<AudioSource>("CoinRain", canvas)), ("coinExplodeAudio", Comp<AudioSource>("CoinExplode", canvas)));
     }
 
-    /// <summary>Each themed background with the animations that belong to it.</summary>
+    /// <summary>Each themed background with the animations that belong to it, anchored at the bottom left of the screen.</summary>
     private static void BuildBackground(string name)
     {
         var root = Obj(name + "Background").transform;
@@ -159,55 +183,56 @@ public static class Scenes
         RectTransform Moving(string prefab, string endTag, float endX)
         {
             Point(endTag, endX, 0, root, endTag);
-            var rect = Point(prefab, 0, 0, prefabs);
+            var rect = Shown((RectTransform)Obj(prefab, prefabs).transform, 0, 0);
             Set(rect.gameObject.AddComponent<MoveSpawnObjects>(), ("tagName", endTag));
             return rect;
         }
         switch (name)
         {
             case "default":
-                Make<OscillationMovement>("Coin", root, ("oscillationTrayectory", 40f), ("oscillationSeconds", 2f));
-                Make<FadeOutAnim>("Glow", root, ("frames", Sprites(3)), ("spawnTime", 2f), ("alphaFadeIn", 1f));
-                var music = Obj("Music", root);
+                Shown(Make<OscillationMovement>("Coin", root, ("oscillationTrayectory", 40f), ("oscillationSeconds", 2f)), 960, 900);
+                At(Make<FadeOutAnim>("Glow", root, ("frames", Sprites(3)), ("spawnTime", 2f), ("alphaFadeIn", 1f)), 960, 540);
+                var music = Obj("Music");
                 music.AddComponent<AudioSource>();
                 music.AddComponent<DontDestroyOnLoadObject>();
                 break;
             case "deporte":
                 var player = Obj("Player", root, null, false);
+                Shown(player.transform, -200, 200);
                 Set(player.AddComponent<OscillationMovement>(), ("oscillationTrayectory", 30f), ("oscillationSeconds", 1.5f)).enabled = false;
-                Set(player.AddComponent<DeportePlayerBehaviour>(), ("finalPosition", Point("PlayerFinal", 400, 0, root)));
+                Set(player.AddComponent<DeportePlayerBehaviour>(), ("finalPosition", Point("PlayerFinal", 400, 200, root)));
                 player.SetActive(true);
                 Point("Goal", 1800, 300, root, "Goal");
-                Make<LinearMovement>("Ball", root, ("tagName", "Goal"));
+                Shown(Make<LinearMovement>("Ball", root, ("tagName", "Goal")), 200, 300);
                 break;
             case "desierto":
                 Make<SandstromController>("Sandstorm", root, ("sandstormLeft", Comp<ParticleSystem>("SandLeft", root)), ("sandstormRigth", Comp<ParticleSystem>("SandRight", root)));
-                Make<BoolAnimationTrigger>("Camel", root, ("secondsAnimateMin", 3), ("secondsAnimateMax", 8), ("boolAnimName", "Blink")).gameObject.AddComponent<Animator>();
+                Shown(Make<BoolAnimationTrigger>("Camel", root, ("secondsAnimateMin", 3), ("secondsAnimateMax", 8), ("boolAnimName", "Blink")), 1500, 300).gameObject.AddComponent<Animator>();
                 var elephant = Moving("Elephant", "ElephantEnd", 2200).gameObject;
                 elephant.SetActive(false);
                 Make<SpawnElephant>("ElephantSpawner", root, ("elephant", elephant), ("parent", Point("ElephantStart", -300, 200, root)));
-                Make<SpawnFish>("Oasis", root, ("fish", Moving("Fish", "FishEnd", 1500).gameObject), ("spawnPointList", new List<RectTransform> { Point("FishStart", 200, -300, root) }));
+                Make<SpawnFish>("Oasis", root, ("fish", Moving("Fish", "FishEnd", 2100).gameObject), ("spawnPointList", new List<RectTransform> { Point("FishStart", -200, 150, root) }));
                 break;
             case "invierno":
-                Make<SnowCarMovement>("SnowCars", root, ("snowCar", Moving("SnowCar", "SnowEnd", 2000).gameObject), ("instantiateSeconds", 4f), ("amountToPool", 5));
-                var wheel = Make<RotationMovement>("CableWheel", root, ("speed", 20f), ("angle", 360f));
-                Make<CabinRotation>("Cabin", wheel.transform);
+                At(Make<SnowCarMovement>("SnowCars", root, ("snowCar", Moving("SnowCar", "SnowEnd", 2000).gameObject), ("instantiateSeconds", 4f), ("amountToPool", 5)), -200, 800);
+                var wheel = Shown(Make<RotationMovement>("CableWheel", root, ("speed", 20f), ("angle", 360f)), 1500, 850);
+                Shown(Make<CabinRotation>("Cabin", wheel.transform), 0, -150);
                 break;
             case "oeste":
-                Make<OscillationMovement>("Cowboy", root, ("leftRight", true), ("oscillationTrayectory", 600f), ("oscillationSeconds", 6f)).gameObject.AddComponent<FlipImage>().leftRight = true;
-                Make<BoolAnimationTrigger>("Saloon", root, ("secondsAnimateMin", 4), ("secondsAnimateMax", 10), ("boolAnimName", "Open")).gameObject.AddComponent<Animator>();
+                Shown(Make<OscillationMovement>("Cowboy", root, ("leftRight", true), ("oscillationTrayectory", 600f), ("oscillationSeconds", 6f)), 300, 250).gameObject.AddComponent<FlipImage>().leftRight = true;
+                Shown(Make<BoolAnimationTrigger>("Saloon", root, ("secondsAnimateMin", 4), ("secondsAnimateMax", 10), ("boolAnimName", "Open")), 1500, 400).gameObject.AddComponent<Animator>();
                 break;
             case "ruleta":
-                Make<RotationMovement>("Wheel", root, ("speed", 8f), ("angle", -360f));
+                Shown(Make<RotationMovement>("Wheel", root, ("speed", 8f), ("angle", -360f)), 500, 540);
                 Make<AdjustToResolution>("Layout", root, ("ScorePanel", Point("Score", 0, 0, root)), ("textMessage", Point("Message", 0, 0, root)), ("textMessage2", Point("Message2", 0, 0, root)));
                 break;
             case "vegas":
-                Make<FadeOutAnim>("Lights", root, ("frames", Sprites(4)), ("spawnTime", 1f), ("alphaFadeIn", 0.8f));
-                Make<OscillationMovement>("Sign", root, ("oscillationTrayectory", 15f), ("oscillationSeconds", 1f));
+                At(Make<FadeOutAnim>("Lights", root, ("frames", Sprites(4)), ("spawnTime", 1f), ("alphaFadeIn", 0.8f)), 960, 540);
+                Shown(Make<OscillationMovement>("Sign", root, ("oscillationTrayectory", 15f), ("oscillationSeconds", 1f)), 960, 900);
                 break;
             case "zeus":
-                Make<LightingBoltAnimation>("Lightning", root, ("frames", Sprites(5)), ("blankImage", new Sprite { name = "blank" }), ("spawnTimeSecondsMinLimit", 2f),
-                    ("spawnTimeSecondsMaxLimit", 6f), ("framesRateMax", 0.2f)).gameObject.AddComponent<Image>();
+                Shown(Make<LightingBoltAnimation>("Lightning", root, ("frames", Sprites(5)), ("blankImage", new Sprite { name = "blank" }), ("spawnTimeSecondsMinLimit", 2f),
+                    ("spawnTimeSecondsMaxLimit", 6f), ("framesRateMax", 0.2f)), 960, 700);
                 break;
         }
     }
