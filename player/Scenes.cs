@@ -19,7 +19,7 @@ public static class Scenes
     {
         SceneManager.Register("Loading", BuildLoading);
         SceneManager.Register("UI", BuildUI);
-        SceneManager.Register("Update", () => Make<UpdateSequence>("UpdateSequence", null, ("messages", Text("Messages"))));
+        SceneManager.Register("Update", () => Make<UpdateSequence>("UpdateSequence", null, ("messages", At(Text("Messages"), 960, 540))));
         SceneManager.Register("Jackpot", BuildJackpot);
         foreach (var name in Backgrounds) SceneManager.Register(name, () => BuildBackground(name));
         BuildMain(testing, testingMac, version);
