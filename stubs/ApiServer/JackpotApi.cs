@@ -100,7 +100,9 @@ public static class JackpotApi
         api.MapGet("/mqtt/credenciales/{slotId}", (string slotId) =>
         {
             var root = Read();
-            return Find(root, "terminales", "Mac", slotId) == null ? Json(new JsonObject { ["Autorizado"] = false }) : Json(root["mqtt"]);
+            if (Find(root, "terminales", "Mac", slotId) == null) return Json(new JsonObject { ["Autorizado"] = false });
+            root["mqtt"]["clientId"] = slotId;
+            return Json(root["mqtt"]);
         });
         api.MapGet("/anuncios/terminal/{id}", (string id, HttpRequest request) =>
         {

@@ -152,5 +152,6 @@ public class RulesTests : IDisposable
         Assert.True(RunUntil(() => done, 30));
         Assert.Equal(apiUp, settings != null);
         Assert.Equal(apiUp, error == null);
+        if (apiUp) Assert.Equal((1883, "jackpot"), (settings.Port, settings.Username));
     }
 }
