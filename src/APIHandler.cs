@@ -235,7 +235,8 @@ public class APIHandler : MonoBehaviour
         }
 
         var message = response.Mensaje ?? "";
-        if (message != lastMessage)
+        // A reloaded UI scene brings a new scroller that shows nothing yet.
+        if (message != lastMessage || message != "" && !TextScroller.Instance.scrolling)
         {
             lastMessage = message;
             if (message == "")

@@ -175,6 +175,7 @@ public class DisplayTests
     public void Restart_ShowsTheUpdateScene_ClearsTheFlag_AndStagesTheJackpotsAgain()
     {
         using var game = Started();
+        var scroller = TextScroller.Instance;
         game.Edit(data => data["terminales"][0]["Restart"] = true);
         Assert.True(RunUntil(() => SceneLoaded("Update"), 30));
         Assert.True(RunUntil(() => Text("Messages") == LocalizationController.Instance.GetUpdatingApplication(), 1));
@@ -182,6 +183,7 @@ public class DisplayTests
         Assert.True(RunUntil(() => !SceneLoaded("Update"), 60));
         Assert.False((bool)game.Data["terminales"][0]["Restart"]);
         Assert.True(RunUntil(() => GameManager.areFramesReady && Frames().Length == 4, 60));
+        Assert.True(RunUntil(() => TextScroller.Instance != scroller && TextScroller.Instance.scrolling, 30));
     }
 
     [Fact]
