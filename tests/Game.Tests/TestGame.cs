@@ -76,7 +76,8 @@ public sealed class TestGame : IDisposable
     public static TestGame Started(Action<JsonNode> edit = null, bool testing = false)
     {
         var game = new TestGame(edit, testing);
-        Assert.True(RunUntil(() => GameManager.areFramesReady && !SceneLoaded("Loading"), 60), "frames staged");
+        // Small steps while the first requests are slow, so that the staging does not time out in game time.
+        Assert.True(RunUntil(() => GameManager.areFramesReady && !SceneLoaded("Loading"), 60, 0.02f), "frames staged");
         return game;
     }
 
