@@ -90,7 +90,7 @@ public class CommandManager : MonoBehaviour
         Command command;
         try
         {
-            command = JsonUtility.FromJson<Command>(message.Text);
+            command = Command.Deserialize(message.Text);
 
             if (command == null)
             {

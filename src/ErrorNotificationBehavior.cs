@@ -40,9 +40,9 @@ public class ErrorNotificationBehavior : MonoBehaviour
                     message = LocalizationController.Instance.GetNoConnectionToServer();
                 else
                     message = LocalizationController.Instance.GetNoInternetConnection();
-            });
 
-            textMessage.text = message;
+                textMessage.text = message;
+            });
         }
         else
         {

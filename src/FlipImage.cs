@@ -34,10 +34,9 @@ public class FlipImage : MonoBehaviour
                 // as well as at its ends.
                 if (Mathf.Abs(transform.position.x) > currentMovement)
                     currentMovement = Mathf.Abs(transform.position.x);
-                else
+                // A frame with no change is no turn, so a stationary object keeps its facing.
+                else if (Mathf.Abs(transform.position.x) < currentMovement)
                 {
-                    // A frame with no change also counts as a turn, so a stationary object flips
-                    // every frame.
                     ascending = false;
                     transform.Rotate(0f, 180f, 0f);
                 }
@@ -46,7 +45,7 @@ public class FlipImage : MonoBehaviour
             {
                 if (Mathf.Abs(transform.position.x) < currentMovement)
                     currentMovement = Mathf.Abs(transform.position.x);
-                else
+                else if (Mathf.Abs(transform.position.x) > currentMovement)
                 {
                     ascending = true;
                     transform.Rotate(0f, 180f, 0f);
@@ -59,7 +58,7 @@ public class FlipImage : MonoBehaviour
             {
                 if (Mathf.Abs(transform.position.y) > currentMovement)
                     currentMovement = Mathf.Abs(transform.position.y);
-                else
+                else if (Mathf.Abs(transform.position.y) < currentMovement)
                 {
                     ascending = false;
                     transform.Rotate(180f, 0f, 0f);
@@ -69,7 +68,7 @@ public class FlipImage : MonoBehaviour
             {
                 if (Mathf.Abs(transform.position.y) < currentMovement)
                     currentMovement = Mathf.Abs(transform.position.y);
-                else
+                else if (Mathf.Abs(transform.position.y) > currentMovement)
                 {
                     ascending = true;
                     transform.Rotate(180f, 0f, 0f);

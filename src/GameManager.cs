@@ -92,18 +92,22 @@ public class GameManager : MonoBehaviour
             { 4, Instance.bankingJackpot }
         };
 
-        LocalizationController.OnRefreshLocalizedText += OnLocalizationRefreshed;
         InitializeEmptyJackpotTitles();
-
-        // Subscribed in Start but removed in OnDisable, so disabling and re-enabling the object
-        // leaves the scene switch unsubscribed.
-        OnPrizeActiveValueChanged += SceneController.GoToJackpot;
     }
 
     public static event Action OnPrizeActiveValueChanged;
 
+    private void OnEnable()
+    {
+        // Subscribed on enable and removed on disable, so re-enabling subscribes again and an
+        // unloaded manager leaves no handler behind.
+        LocalizationController.OnRefreshLocalizedText += OnLocalizationRefreshed;
+        OnPrizeActiveValueChanged += SceneController.GoToJackpot;
+    }
+
     private void OnDisable()
     {
+        LocalizationController.OnRefreshLocalizedText -= OnLocalizationRefreshed;
         OnPrizeActiveValueChanged -= SceneController.GoToJackpot;
     }
 
@@ -148,10 +152,6 @@ public class GameManager : MonoBehaviour
             jackpotValues.Add(jackpotType, tuple);
         }
 
-        // Resets the stored value to 0 every call, so WasValueUpdated compares against 0 and any
-        // positive value is written.
-        jackpotValues[jackpotType] = tuple;
-        
         if (WasValueUpdated(jackpotType, jackpotValue))
         {
             SetJackpotValue(jackpotType, jackpotValue);

@@ -33,8 +33,7 @@ public class GameVersion : MonoBehaviour
         Instance.RefreshTexts();
 
         string version = TestsController.IsTestingGame() ? Instance.testingVersion : Instance.version;
-        // RefreshTexts has already set the string with a language suffix; this line replaces it
-        // with the plain "v" form.
+        // The same plain "v" form that RefreshTexts sets.
         Instance.formattedVersion = "v" + version;
 
         AssetManager.GetGameVersionTMP(Instance.formattedVersion);
@@ -64,9 +63,8 @@ public class GameVersion : MonoBehaviour
     public void RefreshTexts()
     {
         var ver = TestsController.IsTestingGame() ? testingVersion : version;
-        string lang = LocalizationController.Instance.GetLocale();
-        // Example: version "1.2" with locale "es" gives "v1.2_es".
-        formattedVersion = "v" + ver + "_" + lang;
+        // Example: version "1.2" gives "v1.2", as Initialization shows it.
+        formattedVersion = "v" + ver;
         AssetManager.GetGameVersionTMP(formattedVersion);
     }
 

@@ -22,6 +22,8 @@ public class ImageNotification : MonoBehaviour
 
     private string imageURL;
     private Texture2D texture;
+    private int maxRetries = 3;
+    private int currentRetries = 0;
 
     private void Awake()
     {
@@ -38,6 +40,7 @@ public class ImageNotification : MonoBehaviour
 
     void ActivateImage()
     {
+        currentRetries = 0;
         StartCoroutine(GetImage());
     }
 
@@ -65,14 +68,16 @@ public class ImageNotification : MonoBehaviour
                     notificationPrize.DOMove(hidePoint.position, 1f).OnComplete(() =>
                     {
                         notificationPrize.gameObject.SetActive(false);
-                        // Only the reference is dropped; the downloaded texture is not destroyed
-                        // here.
+                        // Each display downloads a new texture, so this one is destroyed.
+                        Destroy(texture);
                         texture = null;
                     });
                 }
-                else
+                else if (currentRetries < maxRetries)
                 {
-                    // A failed download restarts straight away with no delay or retry limit.
+                    // A failed download is tried again 2 s later, up to maxRetries times a display.
+                    currentRetries++;
+                    yield return new WaitForSeconds(2f);
                     StartCoroutine(LoadImagePrize(imageLink));
                 }
             }
@@ -81,7 +86,7 @@ public class ImageNotification : MonoBehaviour
 
     private IEnumerator GetImage()
     {
-        UnityWebRequest www = new UnityWebRequest();
+        UnityWebRequest www;
         string getImageAPI = imageURL + APIHandler.terminalId.ToString();
 
         using (www = UnityWebRequest.Get(getImageAPI))

@@ -68,15 +68,15 @@ public class JackpotHistory : MonoBehaviour
     public void CheckShowNotification()
     {
         StartCoroutine(ShowHistory());
-        // This runs right after the coroutine's first synchronous step, so the flag ShowHistory
-        // sets is only cleared here if the coroutine finished without yielding.
-        waitingForNotification = false;
     }
 
     public IEnumerator ShowHistory()
     {
         if (!waitingForNotification)
         {
+            // Set before the first wait, so that a call while this one waits for wins adds no second
+            // show.
+            waitingForNotification = true;
             UpdateLogo();
 
             yield return StartCoroutine(WriteHistoryRecords());
@@ -84,11 +84,15 @@ public class JackpotHistory : MonoBehaviour
             // so it continues after the panel has hidden.
             StartCoroutine(Blinking(25));
             audioPrize.Play();
-            waitingForNotification = true;
             MoveNotification(waitingForNotification);
             yield return new WaitForSeconds(15f);
             waitingForNotification = false;
             MoveNotification(waitingForNotification);
+        }
+        else
+        {
+            // Such a call still fetches the wins, which the waiting show needs.
+            yield return StartCoroutine(APIHandler.Instance.UpdateHistoryAddresses());
         }
     }
 

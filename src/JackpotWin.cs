@@ -42,12 +42,10 @@ public class JackpotWin : MonoBehaviour
         winScreenCG.interactable = winScreenCG.blocksRaycasts = false;
         coinRainAudio.volume = 0f;
         // currentTime starts at 0, so the first enable always plays; later enables play only once
-        // time has counted below zero, and only one frame's delta is subtracted per enable.
-        currentTime -= Time.deltaTime;
-
-        if (currentTime < 0f)
+        // 'time' seconds have passed since the last celebration.
+        if (Time.time >= currentTime)
         {
-            currentTime = time;
+            currentTime = Time.time + time;
             WinJackpot();
         }
     }
@@ -55,9 +53,9 @@ public class JackpotWin : MonoBehaviour
     [ContextMenu("Play WinJackpot")]
     public void WinJackpot()
     {
-        // Kills the previous sequence, but the new tween is appended to that killed sequence
-        // instead of a fresh one.
+        // Kills the previous sequence; the new tween goes into a fresh one.
         coinRainSequence.Kill();
+        coinRainSequence = DOTween.Sequence();
         scorePanel.localScale = Vector3.zero;
         coinRainAudio.volume = 0f;
 

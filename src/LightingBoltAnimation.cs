@@ -46,9 +46,9 @@ public class LightingBoltAnimation : MonoBehaviour
 
      public IEnumerator Lighting()
     {
-        // The int overload excludes the maximum, so the last frame never shows, and zero frames
-        // gives just the pause; an empty list throws.
-        int framesShown = Random.Range(0, frames.Count);
+        // The int overload excludes the maximum, so + 1 lets every frame show; zero frames gives
+        // just the pause.
+        int framesShown = Random.Range(0, frames.Count + 1);
         float framesRate = Random.Range(0.08f, framesRateMax);
 
         for (int i = 0; i < framesShown; i++)

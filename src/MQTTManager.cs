@@ -71,12 +71,12 @@ public class MQTTManager : MonoBehaviour
             return;
         }
 
-        // Any error, including a timeout, starts a new request for the same slot id.
+        // Any error, including a timeout, starts a new request for the same slot id 5 s later.
         RequestMqttCredentials(slotId, (settings, error) =>
         {
             if (error != null)
             {
-                ConnectMqtt(slotId);
+                StartCoroutine(DelayedConnectMqtt(slotId, 5f));
                 return;
             }
 
@@ -90,6 +90,12 @@ public class MQTTManager : MonoBehaviour
         });
     }
     
+    private IEnumerator DelayedConnectMqtt(string slotId, float delay)
+    {
+        yield return new WaitForSeconds(delay);
+        ConnectMqtt(slotId);
+    }
+
     private void RequestMqttCredentials(string idSlot, Action<MqttSettings, string> onComplete)
     {
         StartCoroutine(RequestMqttCredentialsCoroutine(idSlot, onComplete));

@@ -35,7 +35,7 @@ public class MqttGameRestarter : MonoBehaviour
             Command command;
             try
             {
-                command = JsonUtility.FromJson<Command>(message.Text);
+                command = Command.Deserialize(message.Text);
 
                 if (command == null)
                 {

@@ -91,9 +91,11 @@ public class MqttNetClient
         }
         catch (MQTTnet.Exceptions.MqttCommunicationException)
         {
+            throw;
         }
         catch (Exception)
         {
+            throw;
         }
     }
 

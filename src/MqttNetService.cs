@@ -80,7 +80,11 @@ public class MqttNetService : MonoBehaviour
         {
             var errorMessage = connectTask.Exception?.InnerException?.Message ?? "Error desconocido";
             Debug.LogError($"[MqttNetService] Falló conexión inicial: {errorMessage}");
-            StartCoroutine(ReconnectCoroutine());
+            // The failed connect also raised Disconnected, which may have started the reconnection already.
+            if (!isReconnecting)
+            {
+                StartCoroutine(ReconnectCoroutine());
+            }
         }
     }
 

@@ -21,7 +21,7 @@ public class MqttSettings
 
     public void Write()
     {
-        var json = JsonUtility.ToJson(this);
+        var json = JsonConvert.SerializeObject(this);
         PlayerPrefs.SetString(PlayerPrefsKey, json);
         PlayerPrefs.Save();
     }
@@ -33,7 +33,7 @@ public class MqttSettings
     public MqttSettings Read()
     {
         if (PlayerPrefs.HasKey(PlayerPrefsKey))
-            return JsonUtility.FromJson<MqttSettings>(PlayerPrefs.GetString(PlayerPrefsKey));
+            return FromJson(PlayerPrefs.GetString(PlayerPrefsKey));
 
         return null;
     }

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using UnityEngine;
 
 [Serializable]
@@ -49,7 +50,7 @@ public class MqttToken
         }
 
         DateTime creationTime;
-        if (!DateTime.TryParse(creationTimeUtc, out creationTime))
+        if (!DateTime.TryParse(creationTimeUtc, null, DateTimeStyles.AdjustToUniversal | DateTimeStyles.AssumeUniversal, out creationTime))
         {
             return true;
         }
@@ -66,7 +67,7 @@ public class MqttToken
         }
 
         DateTime creationTime;
-        if (!DateTime.TryParse(creationTimeUtc, out creationTime))
+        if (!DateTime.TryParse(creationTimeUtc, null, DateTimeStyles.AdjustToUniversal | DateTimeStyles.AssumeUniversal, out creationTime))
         {
             return TimeSpan.Zero;
         }

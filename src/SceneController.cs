@@ -21,6 +21,7 @@ public class SceneController : MonoBehaviour
     // loading attempt
     private int maxStagingAttempts = 3;
     private int loadingAttempt;
+    private Coroutine mainSceneLoadingCheck;
 
 
     private void Awake()
@@ -44,7 +45,7 @@ public class SceneController : MonoBehaviour
         // the frames are ready.
         StageLoadingScene(true);
         Instance.StartCoroutine(Instance.StageUIScene());
-        Instance.StartCoroutine(Instance.CheckForMainSceneDoneLoading());
+        Instance.mainSceneLoadingCheck = Instance.StartCoroutine(Instance.CheckForMainSceneDoneLoading());
     }
 
 
@@ -205,7 +206,7 @@ public class SceneController : MonoBehaviour
             if (loadingAttempt < maxStagingAttempts)
             {
                 loadingAttempt++;
-                StopCoroutine(CheckForMainSceneDoneLoading());
+                StopCoroutine(mainSceneLoadingCheck);
                 GameManager.ResetGame();
             }
             else

@@ -248,8 +248,8 @@ public class TestsController : MonoBehaviour
             var typeString = "super-jackpot"; // Super Jackpot
             // Throws if the super jackpot has not been stored yet.
             float value = GameManager.jackpotValues[typeString].prizeValue;
-            // Since CheckJackpotFromAPI resets the stored value to 0 first, this stores the old
-            // value plus 50, truncated to int.
+            // A rise always counts as an update, so this stores the old value plus 50, truncated
+            // to int.
             GameManager.CheckJackpotFromAPI(jackpotType, (int)value + 50);
         }
         #endregion

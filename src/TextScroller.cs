@@ -71,9 +71,6 @@ public class TextScroller : MonoBehaviour
 
     public void StartScrollTextMessage(string message, string backgroundName) {
         scrolling = true;
-        // The tween is built before the new text and width are assigned below, so its distance
-        // uses the previous message size.
-        StartScrollingMessageAnim();
         scrollingMessageBackground.enabled = this.message.enabled = true;
         // Throws KeyNotFoundException for a background name not in the table; keys are
         // case-sensitive.
@@ -89,6 +86,9 @@ public class TextScroller : MonoBehaviour
 
         // Example: a 1920 canvas and a 480 message give (2400 / 1920) * 15 = 18.75.
         scrollingTime = (initialPositionScroll / canvasWidth) * 15;
+
+        // Built once the new text and width are set, so the tween's distance uses this message's size.
+        StartScrollingMessageAnim();
     }
 
     public void CancelScrollTextMessage() {

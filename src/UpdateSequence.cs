@@ -123,7 +123,7 @@ public class UpdateSequence : MonoBehaviour
         var payload = new TerminalRestart(false);
         var jsonData = JsonUtility.ToJson(payload);
 
-        var www = new UnityWebRequest(api);
+        using var www = new UnityWebRequest(api);
         www.method = "PATCH";
 
         var bodyRaw = System.Text.Encoding.UTF8.GetBytes(jsonData);

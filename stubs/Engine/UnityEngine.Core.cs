@@ -44,6 +44,7 @@ namespace UnityEngine
         public static void Destroy(Object obj)
         {
             if (obj is GameObject go) go.DestroyTree();
+            else if (obj is Texture) obj.destroyed = true;
         }
 
         public static void DontDestroyOnLoad(Object target)

@@ -38,6 +38,8 @@ public class DisplayTests
         using var game = new TestGame();
         game.StopApi();
         Assert.True(RunUntil(() => ShowErrorMessage.input == LocalizationController.Instance.GetErrorNoInternetConnectionOnStart(), 15));
+        // Each 15 s staging time-out resets the game; only after the third reset does the error show.
+        Assert.False(RunUntil(() => Text("ErrorMessage") == LocalizationController.Instance.GetLoadingJackpots(), 40));
         Assert.True(RunUntil(() => Text("ErrorMessage") == LocalizationController.Instance.GetLoadingJackpots(), 40));
         Assert.False(GameManager.areFramesReady);
     }
@@ -93,6 +95,11 @@ public class DisplayTests
         Assert.True(RunUntil(() => SceneLoaded("Jackpot"), 12));
         Assert.False(SceneLoaded("default"));
         Assert.True(RunUntil(() => Text("JackpotValueText") == "$" + 152340.ToString("n2"), 3));
+        var win = Find<JackpotWin>("JackpotWin").gameObject;
+        win.SetActive(false);
+        Run(16);
+        win.SetActive(true);
+        Assert.True(RunUntil(() => Find<CanvasGroup>("JackpotCanvas").alpha == 1, 2), "the celebration plays again");
 
         game.Edit(data => data["links"][0]["BancaPremiada"] = "");
         Assert.True(RunUntil(() => !SceneLoaded("Jackpot"), 30));
@@ -112,6 +119,12 @@ public class DisplayTests
         Assert.Equal("Av. Duarte 120", history.historyPrizes[1].listTextValues[3].text);
         Assert.True(history.GetComponent<AudioSource>().isPlaying);
         Assert.True(RunUntil(() => history.transform.position == history.showPosition.position, 2));
+        var sound = history.GetComponent<AudioSource>();
+        sound.Stop();
+        history.CheckShowNotification();
+        history.CheckShowNotification();
+        Run(1);
+        Assert.False(sound.isPlaying);
         Assert.True(RunUntil(() => !history.IsVisible(), 18));
         Assert.Equal(history.hidePosition.position, history.transform.position);
     }
@@ -124,15 +137,18 @@ public class DisplayTests
         var advert = Field<RectTransform>(notification, "notificationPrize");
         Assert.False(RunUntil(() => advert.gameObject.activeSelf, 295, 0.5f));
         Assert.True(RunUntil(() => advert.gameObject.activeSelf, 60, 0.5f));
-        Assert.Equal(1, Field<RawImage>(notification, "rawImage").texture.width);
+        var texture = Field<RawImage>(notification, "rawImage").texture;
+        Assert.Equal(1, texture.width);
         Assert.True(RunUntil(() => advert.position == Field<RectTransform>(notification, "showPoint").position, 2));
         Assert.True(RunUntil(() => !advert.gameObject.activeSelf, 13));
+        Assert.True(texture == null, "the shown texture is destroyed");
     }
 
     [Theory]
     [InlineData("", false)]
     [InlineData("/images/anuncio.png", true)]
-    public void Advert_IsSkipped_WithoutALink_OrWhileAPrizeShows(string link, bool prize)
+    [InlineData("/missing.png", false)]
+    public void Advert_IsSkipped_WithoutALink_OrWhileAPrizeShows_AndABrokenLinkIsTriedThreeMoreTimes(string link, bool prize)
     {
         using var game = Started(data =>
         {
@@ -141,6 +157,7 @@ public class DisplayTests
         });
         var advert = Field<RectTransform>(Find<ImageNotification>("ImageNotification"), "notificationPrize");
         Assert.False(RunUntil(() => advert.gameObject.activeSelf, 330, 0.5f));
+        Assert.InRange(game.Requests.Count(path => path == "/missing.png"), 0, 4);
     }
 
     [Fact]
@@ -151,6 +168,7 @@ public class DisplayTests
         Assert.True(RunUntil(() => message.enabled && message.text == "Bienvenidos a Banca Central. Jackpots cada dia!", 30));
         Assert.Equal((Color)new Color32(185, 6, 198, 183), Find<Image>("ScrollingBackground").color);
         var start = message.rectTransform.anchoredPosition.x;
+        Assert.True(start > 960 + message.rectTransform.sizeDelta.x / 2, "the message starts beyond the right edge");
         Run(2);
         Assert.True(message.rectTransform.anchoredPosition.x < start);
 
@@ -166,7 +184,7 @@ public class DisplayTests
         var panel = Find<ErrorNotificationBehavior>("ErrorNotification");
         game.StopApi();
         Assert.True(RunUntil(() => panel.transform.position == panel.showPosition.position, 30));
-        Assert.True(RunUntil(() => panel.textMessage.text == LocalizationController.Instance.GetNoInternetConnection(), 15));
+        Assert.True(RunUntil(() => panel.textMessage.text == LocalizationController.Instance.GetNoInternetConnection(), 1));
         game.StartApi();
         Assert.True(RunUntil(() => panel.transform.position == panel.hidePosition.position, 60));
     }

@@ -87,6 +87,11 @@ public class MqttTests
         Assert.Equal(CommandType.OK, broker.Response("8").CommandType);
         Assert.False(States.IsLocked);
         Assert.False(SceneLoaded("Loading"));
+
+        broker.Send(topic, "{\"IdCommand\":\"10\",\"CommandType\":\"LOCK\",\"Parameters\":[\"1\"]}");
+        Assert.True(RunUntil(() => broker.Response("10") != null, 30));
+        Assert.Equal(CommandType.OK, broker.Response("10").CommandType);
+        Assert.True(States.IsLocked);
     }
 
     [Theory]
@@ -127,6 +132,7 @@ public class MqttTests
         Assert.True(RunUntil(() => States.IsLocked, 40));
         Assert.Equal(LockReason.ConnectionTimeout, States.LockReason);
         Assert.True(RunUntil(() => Text("ErrorMessage") == "Sin conexión al servidor. Intentando reconectar...", 2));
+        Assert.ThrowsAny<Exception>(() => new MqttNetClient().ConnectAsync(new MqttSettings { Broker = "127.0.0.1", Port = broker.Port, ClientId = "probe" }).Wait());
 
         broker.Start();
         Assert.True(RunUntil(() => !States.IsLocked, 120));

@@ -50,7 +50,8 @@ public class RulesTests : IDisposable
     {
         Assert.Null(new MqttSettings().Read());
         new MqttSettings { Broker = "b", Port = 1 }.Write();
-        Assert.NotNull(new MqttSettings().Read());
+        var read = new MqttSettings().Read();
+        Assert.Equal(("b", 1), (read.Broker, read.Port));
 
         var settings = MqttSettings.FromJson("{\"Broker\":\"emqx\",\"Port\":8883,\"Username\":\"u\",\"Extra\":true}");
         Assert.Equal(("emqx", 8883, "u"), (settings.Broker, settings.Port, settings.Username));
@@ -73,6 +74,22 @@ public class RulesTests : IDisposable
         {
             Assert.True(broken.IsExpired());
             Assert.Equal(TimeSpan.Zero, broken.GetTimeUntilExpiration());
+        }
+
+        // On a machine whose time zone is not UTC.
+        var zone = Environment.GetEnvironmentVariable("TZ");
+        Environment.SetEnvironmentVariable("TZ", "America/Santo_Domingo");
+        TimeZoneInfo.ClearCachedData();
+        try
+        {
+            var fresh = new MqttToken("abc", 3600);
+            Assert.False(fresh.IsExpired());
+            Assert.InRange(fresh.GetTimeUntilExpiration().TotalSeconds, 3590, 3600);
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("TZ", zone);
+            TimeZoneInfo.ClearCachedData();
         }
     }
 
@@ -108,6 +125,8 @@ public class RulesTests : IDisposable
         EngineLoop.Step(0.1f);
 
         Assert.Equal("mini-jackpot", GameManager.CheckJackpotFromAPI(3, 500));
+        Assert.Equal(500, GameManager.GetJackpotValue("mini-jackpot"));
+        GameManager.CheckJackpotFromAPI(3, 495);
         Assert.Equal(500, GameManager.GetJackpotValue("mini-jackpot"));
         Assert.False(GameManager.WasValueUpdated("mini-jackpot", 495));
         Assert.False(GameManager.WasValueUpdated("mini-jackpot", 490));

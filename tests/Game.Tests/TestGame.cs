@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -23,6 +24,8 @@ public sealed class TestGame : IDisposable
     public static readonly string MachineMac = GameManager.GetEthernetMacAddress();
     public readonly string Folder = Directory.CreateTempSubdirectory("jackpot").FullName;
     public readonly int Port = FreePort();
+    /// <summary>The path of every request that the stand-in API has answered.</summary>
+    public readonly ConcurrentQueue<string> Requests = new ConcurrentQueue<string>();
     private WebApplication api;
 
     public string DataFile => Path.Combine(Folder, "data.json");
@@ -46,6 +49,7 @@ public sealed class TestGame : IDisposable
     public void StartApi(string mac = null)
     {
         api = JackpotApi.Create(DataFile, Url.TrimEnd('/'), mac);
+        api.Use((context, next) => { Requests.Enqueue(context.Request.Path); return next(context); });
         api.StartAsync().Wait();
     }
 
@@ -109,6 +113,7 @@ public sealed class TestGame : IDisposable
         JackpotManager.typeJackpot = null;
         JackpotManager.isPlaying = true;
         ErrorNotificationBehavior.showNotification = false;
+        ErrorNotificationBehavior.message = null;
         States.IsLocked = false;
         Settings.SlotId = string.Empty;
         Settings.ConnectionTimeout = 300;

@@ -51,6 +51,8 @@ public class ThemeTests
 
         var cowboy = Object("Cowboy");
         Assert.True(RunUntil(() => Math.Abs(cowboy.rotation.eulerAngles.y - 180f) < 0.5f, 8));
+        for (int i = 0; i < 4; i++) EngineLoop.Step(0f);
+        Assert.True(Math.Abs(cowboy.rotation.eulerAngles.y - 180f) < 0.5f, "a still cowboy keeps facing");
 
         Assert.Equal((1504.079f, 322.69f), (((RectTransform)Object("Score")).sizeDelta.x, ((RectTransform)Object("Score")).sizeDelta.y));
         var texts = UnityEngine.Object.FindObjectsOfType<TextByBackgroundColor>()
@@ -103,5 +105,7 @@ public class ThemeTests
         Assert.Equal(1, Count("Music"));
         SceneManager.LoadScene("default", LoadSceneMode.Additive);
         Assert.Equal(1, Count("Music"));
+        new GameObject("Lights").AddComponent<DontDestroyOnLoadObject>();
+        Assert.Equal(1, Count("Lights"));
     }
 }
