@@ -112,7 +112,11 @@ public class MqttNetService : MonoBehaviour
 
         while (!mqttClient.IsConnected())
         {
-            States.LockReason = LockReason.ConnectionTimeout;
+            // A lock already in place keeps its reason, so that reconnecting lifts no admin lock.
+            if (!States.IsLocked)
+            {
+                States.LockReason = LockReason.ConnectionTimeout;
+            }
             yield return new WaitForSeconds(delaySeconds);
 
             var reconnectTask = AttemptReconnectAsync();

@@ -50,6 +50,8 @@ public sealed class Broker : IDisposable
     public Command Response(string id) => Published.Where(p => p.Topic == "slots/vfr/response/" + MachineMac)
         .Select(p => Command.Deserialize(p.Payload)).LastOrDefault(c => c.IdCommand == id);
 
+    public void Stop() => server.StopAsync(new Server.MqttServerStopOptions()).Wait();
+
     public void Dispose() => server.Dispose();
 }
 
@@ -149,6 +151,14 @@ public class MqttTests
         Assert.True(RunUntil(() => MqttNetService.Instance.IsConnected, 30));
         Run(12);
         Assert.True(States.IsLocked);
+
+        // Nor when the connection drops for a moment and comes back.
+        broker.Stop();
+        Run(6);
+        broker.Start();
+        Assert.True(RunUntil(() => MqttNetService.Instance.IsConnected, 60));
+        Run(12);
+        Assert.Equal((true, LockReason.AdminRequest), (States.IsLocked, States.LockReason));
     }
 
     [Fact]
