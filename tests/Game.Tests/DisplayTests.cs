@@ -113,7 +113,8 @@ public class DisplayTests
         using var game = Started();
         var history = Find<JackpotHistory>("JackpotHistory");
         Assert.False(RunUntil(history.IsVisible, 595, 0.5f));
-        Assert.True(RunUntil(history.IsVisible, 60, 0.5f));
+        // Small steps while the show's requests are under way, so that a stall of the test process does not outlast the window.
+        Assert.True(RunUntil(history.IsVisible, 60));
         var row = history.historyPrizes[0].listTextValues.Select(t => t.text);
         Assert.Equal(new[] { "1", "12/10/2026 11:47 AM", "Banca La Suerte", "Calle El Conde 45", "$4875" }, row);
         Assert.Equal("Av. Duarte 120", history.historyPrizes[1].listTextValues[3].text);
@@ -136,7 +137,7 @@ public class DisplayTests
         var notification = Find<ImageNotification>("ImageNotification");
         var advert = Field<RectTransform>(notification, "notificationPrize");
         Assert.False(RunUntil(() => advert.gameObject.activeSelf, 295, 0.5f));
-        Assert.True(RunUntil(() => advert.gameObject.activeSelf, 60, 0.5f));
+        Assert.True(RunUntil(() => advert.gameObject.activeSelf, 60));
         var texture = Field<RawImage>(notification, "rawImage").texture;
         Assert.Equal(1, texture.width);
         Assert.True(RunUntil(() => advert.position == Field<RectTransform>(notification, "showPoint").position, 2));
