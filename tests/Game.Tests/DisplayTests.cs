@@ -37,7 +37,8 @@ public class DisplayTests
     {
         using var game = new TestGame();
         game.StopApi();
-        Assert.True(RunUntil(() => ShowErrorMessage.input == LocalizationController.Instance.GetErrorNoInternetConnectionOnStart(), 15));
+        // Small steps while the first request of the process is slow.
+        Assert.True(RunUntil(() => ShowErrorMessage.input == LocalizationController.Instance.GetErrorNoInternetConnectionOnStart(), 15, 0.02f));
         // Each 15 s staging time-out resets the game; only after the third reset does the error show.
         Assert.False(RunUntil(() => Text("ErrorMessage") == LocalizationController.Instance.GetLoadingJackpots(), 40));
         Assert.True(RunUntil(() => Text("ErrorMessage") == LocalizationController.Instance.GetLoadingJackpots(), 40));
