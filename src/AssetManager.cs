@@ -122,7 +122,7 @@ public class AssetManager : MonoBehaviour
         Instance.gameVersionTMP.color = color;
     }
 
-    public static void GetGameVersionTMP(string version)
+    public static void SetGameVersionTMP(string version)
     {
         Instance.gameVersionTMP.text = version;
     }

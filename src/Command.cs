@@ -50,11 +50,11 @@ public class Command
             command.DictParameters = dictParametersToken.ToObject<Dictionary<string, string>>();
         }
         //Se mantiene por retro compatibilidad
-        else if (jsonObject["Parameters"] is JToken parametersToken2)
+        else if (jsonObject["Parameters"] is JToken legacyParametersToken)
         {
-            if (parametersToken2.Type == JTokenType.Object)
+            if (legacyParametersToken.Type == JTokenType.Object)
             {
-                command.DictParameters = parametersToken2.ToObject<Dictionary<string, string>>();
+                command.DictParameters = legacyParametersToken.ToObject<Dictionary<string, string>>();
             }
         }
 

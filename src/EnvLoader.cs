@@ -20,7 +20,7 @@ public static class EnvLoader
     {
         if (encryptedFile == null)
         {
-            Debug.LogError("[EnvLoader] encrypted.enc not found in Resources.");
+            Debug.LogError("[EnvLoader] encrypted.bytes not found in Resources.");
             return;
         }
         byte[] encryptedBytes = encryptedFile.bytes;

@@ -62,8 +62,8 @@ public class FadeOutAnim : MonoBehaviour
     public void InstantiateAndFade(Sprite sprite, out bool callAnim)
     {
         GameObject imageObject = new GameObject("InstantiatedImage");
-        RectTransform recTransform = imageObject.AddComponent<RectTransform>();
-        recTransform.sizeDelta = new Vector3(parentWidth, parentHeight, 1f);
+        RectTransform rectTransform = imageObject.AddComponent<RectTransform>();
+        rectTransform.sizeDelta = new Vector3(parentWidth, parentHeight, 1f);
 
         Image imageComponent = imageObject.AddComponent<Image>();
         imageComponent.sprite = sprite;
@@ -71,7 +71,7 @@ public class FadeOutAnim : MonoBehaviour
         imageObject.transform.position = targetScale.transform.position;
         imageObject.transform.rotation = Quaternion.identity;
         imageObject.transform.SetParent(gameObject.transform, true);
-        recTransform.localScale = new Vector3(1f, 1f, 1f);
+        rectTransform.localScale = new Vector3(1f, 1f, 1f);
 
         Color color = imageComponent.color;
         color.a = 0f;

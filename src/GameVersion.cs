@@ -36,7 +36,7 @@ public class GameVersion : MonoBehaviour
         // The same plain "v" form that RefreshTexts sets.
         Instance.formattedVersion = "v" + version;
 
-        AssetManager.GetGameVersionTMP(Instance.formattedVersion);
+        AssetManager.SetGameVersionTMP(Instance.formattedVersion);
     }
 
     void OnEnable()
@@ -65,7 +65,7 @@ public class GameVersion : MonoBehaviour
         var ver = TestsController.IsTestingGame() ? testingVersion : version;
         // Example: version "1.2" gives "v1.2", as Initialization shows it.
         formattedVersion = "v" + ver;
-        AssetManager.GetGameVersionTMP(formattedVersion);
+        AssetManager.SetGameVersionTMP(formattedVersion);
     }
 
 }

@@ -8,7 +8,7 @@ public class JackpotFrame : MonoBehaviour
     public TMP_Text textTitle;
     public TMP_Text textValue;
     public RawImage rawImage;
-    public string type; // Für "super", "local", "mini", "banking"
+    public string type; // For "super", "local", "mini", "banking"
     public int orderTitle = -1;
     public float nextValue;
 

@@ -18,7 +18,7 @@ public class JackpotHistory : MonoBehaviour
     public Image logo;
 
     public List<PrizeRecords> historyPrizes = new List<PrizeRecords>();
-    public static int historyListLenght = 0;
+    public static int historyListLength = 0;
 
     private AudioSource audioPrize;
     public GameObject prizeBlinking;
@@ -124,10 +124,10 @@ public class JackpotHistory : MonoBehaviour
     {
         string hourString;
         int indexOfTime = rawDate.IndexOf("T");
-        int indexOfMiliseconds = rawDate.IndexOf(".");
+        int indexOfMilliseconds = rawDate.IndexOf(".");
         string dateString = rawDate.Substring(0, indexOfTime);
         // Without a "." the index is -1 and Substring throws.
-        hourString = rawDate.Substring(indexOfTime + 1, indexOfMiliseconds - indexOfTime - 1);
+        hourString = rawDate.Substring(indexOfTime + 1, indexOfMilliseconds - indexOfTime - 1);
 
         // DateTime.Parse uses the current culture, while the output format is invariant.
         return System.DateTime.Parse(dateString + " " + hourString).ToString("MM/dd/yyyy hh:mm tt", CultureInfo.InvariantCulture).ToUpper();

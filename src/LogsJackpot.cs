@@ -11,11 +11,11 @@ public class LogsJackpot
     /// The timestamp is kept as a string, so its format is whatever the caller passes to the
     /// server.
     /// </summary>
-    public LogsJackpot(int idTerminal, string timestamp, string mensage, string stackTrace,string version)
+    public LogsJackpot(int idTerminal, string timestamp, string message, string stackTrace,string version)
     {
         this.Id_Terminal = idTerminal;
         this.FechaHora = timestamp;
-        this.Mensaje = mensage;
+        this.Mensaje = message;
         this.StackTrace = stackTrace;
         this.Version = version;
     }

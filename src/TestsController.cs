@@ -35,7 +35,7 @@ public class TestsController : MonoBehaviour
     Action<string> OnBackgroundChanged;
 
     private static string framesTheme = "default";
-    private static string backgroungTheme = "default";
+    private static string backgroundTheme = "default";
     private Dictionary<int, string> testScenes = new()
     {
         {0, "default" },
@@ -166,11 +166,11 @@ public class TestsController : MonoBehaviour
 
     public void UpdateThemeBackground(string theme)
     {
-        backgroungTheme = theme;
+        backgroundTheme = theme;
     }
 
     public static string GetTestingFramesTheme() { return framesTheme; }
-    public static string GetTestingBackgroundTheme() { return backgroungTheme; }
+    public static string GetTestingBackgroundTheme() { return backgroundTheme; }
 
     public void SetJackpotHistory(JackpotHistory history)
     {
@@ -244,13 +244,13 @@ public class TestsController : MonoBehaviour
         #region Test Increase Super Jackpot Value
         if (Input.GetKeyDown(KeyCode.V))
         {
-            int jackpotType = 1; // Super Jackpot
+            int jackpotId = 1; // Super Jackpot
             var typeString = "super-jackpot"; // Super Jackpot
             // Throws if the super jackpot has not been stored yet.
             float value = GameManager.jackpotValues[typeString].prizeValue;
             // A rise always counts as an update, so this stores the old value plus 50, truncated
             // to int.
-            GameManager.CheckJackpotFromAPI(jackpotType, (int)value + 50);
+            GameManager.CheckJackpotFromAPI(jackpotId, (int)value + 50);
         }
         #endregion
     }

@@ -118,7 +118,7 @@ public sealed class TestGame : IDisposable
         Settings.SlotId = string.Empty;
         Settings.ConnectionTimeout = 300;
         ShowErrorMessage.input = "";
-        foreach (var theme in new[] { "framesTheme", "backgroungTheme" })
+        foreach (var theme in new[] { "framesTheme", "backgroundTheme" })
         {
             typeof(TestsController).GetField(theme, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, "default");
         }
