@@ -145,11 +145,9 @@ public class GameManager : MonoBehaviour
         JackpotStructure type = IdToType[jackpotId];
         string jackpotType = type.jackpotType;
 
-        bool exists = jackpotValues.ContainsKey(jackpotType);
-        (JackpotStructure, float) tuple = (type, 0);
-        if (!exists)
+        if (!jackpotValues.ContainsKey(jackpotType))
         {
-            jackpotValues.Add(jackpotType, tuple);
+            jackpotValues.Add(jackpotType, (type, 0));
         }
 
         if (WasValueUpdated(jackpotType, jackpotValue))
@@ -269,7 +267,7 @@ public class GameManager : MonoBehaviour
 
         // Stays null when no interface passes the filter, which MacController reads as no MAC
         // found.
-        var address = default(string);
+        string address = null;
 
         if (System.Runtime.InteropServices.RuntimeInformation.IsOSPlatform(System.Runtime.InteropServices.OSPlatform.Windows))
         {

@@ -86,10 +86,9 @@ public class ImageNotification : MonoBehaviour
 
     private IEnumerator GetImage()
     {
-        UnityWebRequest www;
         string getImageAPI = imageURL + APIHandler.terminalId.ToString();
 
-        using (www = UnityWebRequest.Get(getImageAPI))
+        using (UnityWebRequest www = UnityWebRequest.Get(getImageAPI))
         {
             yield return www.SendWebRequest();
 

@@ -61,17 +61,12 @@ public class JackpotFrame : MonoBehaviour
         {
             return;
         }
-        var sJackpot = LocalizationController.Instance.GetSuperJackpot();
-        var lJackpot = LocalizationController.Instance.GetLocalJackpot();
-        var mJackpot = LocalizationController.Instance.GetMiniJackpot();
-        var bJackpot = LocalizationController.Instance.GetBankingJackpot();
-
         // The shared title array is refreshed from localization before this frame reads its own
         // entry.
-        GameManager.jackpotTitles[0] = sJackpot; // SUPER JACKPOT
-        GameManager.jackpotTitles[1] = lJackpot; // LOCAL JACKPOT
-        GameManager.jackpotTitles[2] = mJackpot; // MINI JACKPOT
-        GameManager.jackpotTitles[3] = bJackpot; // JUEGO PLATA
+        GameManager.jackpotTitles[0] = LocalizationController.Instance.GetSuperJackpot(); // SUPER JACKPOT
+        GameManager.jackpotTitles[1] = LocalizationController.Instance.GetLocalJackpot(); // LOCAL JACKPOT
+        GameManager.jackpotTitles[2] = LocalizationController.Instance.GetMiniJackpot(); // MINI JACKPOT
+        GameManager.jackpotTitles[3] = LocalizationController.Instance.GetBankingJackpot(); // JUEGO PLATA
 
         textTitle.text = GameManager.jackpotTitles[orderTitle - 1];
     }

@@ -122,12 +122,11 @@ public class JackpotHistory : MonoBehaviour
     /// </summary>
     public string FormatHistoryDateTime(string rawDate)
     {
-        string hourString;
         int indexOfTime = rawDate.IndexOf("T");
         int indexOfMilliseconds = rawDate.IndexOf(".");
         string dateString = rawDate.Substring(0, indexOfTime);
         // Without a "." the index is -1 and Substring throws.
-        hourString = rawDate.Substring(indexOfTime + 1, indexOfMilliseconds - indexOfTime - 1);
+        string hourString = rawDate.Substring(indexOfTime + 1, indexOfMilliseconds - indexOfTime - 1);
 
         // DateTime.Parse uses the current culture, while the output format is invariant.
         return System.DateTime.Parse(dateString + " " + hourString).ToString("MM/dd/yyyy hh:mm tt", CultureInfo.InvariantCulture).ToUpper();
@@ -145,8 +144,7 @@ public class JackpotHistory : MonoBehaviour
         for (int i = 0; i < rows; i++)
         {
             historyPrizes[i].listTextValues[0].text = APIHandler.wins[i].PosicionMaquina.ToString();
-            string date = FormatHistoryDateTime(APIHandler.wins[i].FechaPago);
-            historyPrizes[i].listTextValues[1].text = date;
+            historyPrizes[i].listTextValues[1].text = FormatHistoryDateTime(APIHandler.wins[i].FechaPago);
             historyPrizes[i].listTextValues[2].text = APIHandler.wins[i].Nombre;
             historyPrizes[i].listTextValues[3].text = APIHandler.wins[i].direccion;
             historyPrizes[i].listTextValues[4].text = "$" + APIHandler.wins[i].ImporteJackpot.ToString();

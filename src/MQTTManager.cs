@@ -243,7 +243,7 @@ public class MQTTManager : MonoBehaviour
         StartCoroutine(SendTestMessage());
     }
 
-    System.Collections.IEnumerator SendTestMessage()
+    IEnumerator SendTestMessage()
     {
         yield return new WaitForSeconds(2f);
         if (MqttNetService.Instance.IsConnected)

@@ -202,8 +202,7 @@ public class MqttNetClient
             // Procesar mensajes entrantes (con protección)
             if (incomingMessages != null)
             {
-                Message msg;
-                while (incomingMessages.TryDequeue(out msg))
+                while (incomingMessages.TryDequeue(out var msg))
                 {
                     if (msg != null && OnMessageReceived != null)
                     {

@@ -49,8 +49,7 @@ public class MqttToken
             return true;
         }
 
-        DateTime creationTime;
-        if (!DateTime.TryParse(creationTimeUtc, null, DateTimeStyles.AdjustToUniversal | DateTimeStyles.AssumeUniversal, out creationTime))
+        if (!DateTime.TryParse(creationTimeUtc, null, DateTimeStyles.AdjustToUniversal | DateTimeStyles.AssumeUniversal, out DateTime creationTime))
         {
             return true;
         }
@@ -66,8 +65,7 @@ public class MqttToken
             return TimeSpan.Zero;
         }
 
-        DateTime creationTime;
-        if (!DateTime.TryParse(creationTimeUtc, null, DateTimeStyles.AdjustToUniversal | DateTimeStyles.AssumeUniversal, out creationTime))
+        if (!DateTime.TryParse(creationTimeUtc, null, DateTimeStyles.AdjustToUniversal | DateTimeStyles.AssumeUniversal, out DateTime creationTime))
         {
             return TimeSpan.Zero;
         }

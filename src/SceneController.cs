@@ -101,8 +101,7 @@ public class SceneController : MonoBehaviour
         // Matches on scene name only, across every open scene.
         for (var index = 0; index < sceneCount; index++)
         {
-            var isLoaded = SceneManager.GetSceneAt(index).name.Equals(sceneName);
-            if (isLoaded)
+            if (SceneManager.GetSceneAt(index).name.Equals(sceneName))
             {
                 return true;
             }

@@ -23,7 +23,7 @@ public class SpawnFish : MonoBehaviour
             var spawnPointId = UnityEngine.Random.Range(0, spawnPointList.Count);
             var spawnPoint = spawnPointList[spawnPointId];
 
-            var fishClone = Instantiate(fish.gameObject, spawnPoint);
+            var fishClone = Instantiate(fish, spawnPoint);
 
             // Reparenting with worldPositionStays keeps the fish where its spawn point placed it.
             fishClone.transform.SetParent(gameObject.transform, worldPositionStays: true);

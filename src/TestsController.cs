@@ -195,7 +195,7 @@ public class TestsController : MonoBehaviour
         }
 
         #region Manage Premio Activo Desactivo
-        if (UnityEngine.Input.GetKeyDown(KeyCode.J))
+        if (Input.GetKeyDown(KeyCode.J))
         {
             JackpotManager.typeJackpot = "super-jackpot";
             // Toggling the prize runs the full setter, so status and API notices are sent while
@@ -203,7 +203,7 @@ public class TestsController : MonoBehaviour
             GameManager.IsPrizeActive = !GameManager.IsPrizeActive;
         }
 
-        if (UnityEngine.Input.GetKeyDown(KeyCode.G))
+        if (Input.GetKeyDown(KeyCode.G))
         {
             // Clears the jackpot type before toggling, unlike the J key.
             JackpotManager.typeJackpot = string.Empty;
