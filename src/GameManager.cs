@@ -82,14 +82,14 @@ public class GameManager : MonoBehaviour
         miniJackpot = new JackpotStructure { apiID = 327, jackpotType = "mini-jackpot", jackpotID = 3 };
         bankingJackpot = new JackpotStructure { apiID = 14, jackpotType = "banking-jackpot", jackpotID = 4 };
 
-        // Keys here must match each structure's jackpotID; CheckJackpotFromAPI throws
-        // KeyNotFoundException for any other id.
+        // Keyed by each structure's jackpotID; CheckJackpotFromAPI throws KeyNotFoundException for
+        // any other id.
         IdToType = new Dictionary<int, JackpotStructure>()
         {
-            { 1, Instance.superJackpot },
-            { 2, Instance.localJackpot },
-            { 3, Instance.miniJackpot },
-            { 4, Instance.bankingJackpot }
+            { Instance.superJackpot.jackpotID, Instance.superJackpot },
+            { Instance.localJackpot.jackpotID, Instance.localJackpot },
+            { Instance.miniJackpot.jackpotID, Instance.miniJackpot },
+            { Instance.bankingJackpot.jackpotID, Instance.bankingJackpot }
         };
 
         InitializeEmptyJackpotTitles();
