@@ -7,7 +7,8 @@ using UnityEngine.UI;
 using Xunit;
 using static TestGame;
 
-/// <summary>Jobs 1 to 8, 12 and 13, with the stand-in API as the server.</summary>
+/// <summary>The display from start-up to the prize, themes, winners, advert, message, error panel, restart and
+/// testing keys, with the stand-in API as the server.</summary>
 public class DisplayTests
 {
     private static T Field<T>(object target, string name) => (T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(target);

@@ -55,7 +55,7 @@ public sealed class Broker : IDisposable
     public void Dispose() => server.Dispose();
 }
 
-/// <summary>Jobs 9, 10 and 11: remote commands, the game update and the connection watchdog.</summary>
+/// <summary>Remote commands, the game update and the connection watchdog.</summary>
 public class MqttTests
 {
     private static TestGame Connected(Broker broker)

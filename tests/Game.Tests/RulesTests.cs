@@ -5,7 +5,7 @@ using UnityEngine;
 using Xunit;
 using static TestGame;
 
-/// <summary>Job 15: the public calls, and the rules the jobs rest on.</summary>
+/// <summary>The public calls, and the rules the display rests on.</summary>
 public class RulesTests : IDisposable
 {
     private readonly string folder = Directory.CreateTempSubdirectory("jackpot-rules").FullName;

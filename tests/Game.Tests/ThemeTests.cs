@@ -7,7 +7,7 @@ using UnityEngine.UI;
 using Xunit;
 using static TestGame;
 
-/// <summary>Job 14: the behaviours of the themed background scenes, as the player builds them.</summary>
+/// <summary>The behaviours of the themed background scenes, as the player builds them.</summary>
 public class ThemeTests
 {
     private static TestGame WithScenes(params string[] themes)
